@@ -394,7 +394,7 @@ public class LevelGenerator : MonoBehaviour {
 		visGrid.SetTileDefs(biomeData.tiles);
 
 		// The whole grid is reset to tile 1 before the layout paints open ground over it.
-		visGrid.Clear(1);
+		visGrid.Clear(outsideColorIdx, wallColorIdx);
 
 		visGrid.SetEnableWalls(true);
 		navGrid.FillEnviroBlock(true);

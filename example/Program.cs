@@ -1,0 +1,126 @@
+using System;
+using System.Globalization;
+using System.IO;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// The start. It does the engine's part: builds the scenes and prefabs, loads the first scene and
+/// runs frames at 60 per second of game time, printing the game's log. Standard input stands in
+/// for the mouse and keyboard, a line at a time:
+///   wait SECONDS        run the game for that long
+///   click NAME          press the button (or toggle) on the active object of that name
+///   set NAME VALUE      set the slider or dropdown of that name
+///   key NAME [VALUE]    a Rewired action, a key or an input button, for one frame
+///   mouse X Y           move the mouse to that screen point
+/// It ends when the input ends.
+/// </summary>
+public static class Program
+{
+    public const float FrameTime = 1f / 60f;
+
+    public static int Main(string[] args)
+    {
+        Application.persistentDataPath = Path.Combine(Environment.CurrentDirectory, "save");
+        Debug.logMessageReceived += (type, text) =>
+            Console.WriteLine(type == LogType.Log ? text : string.Format("[{0}] {1}", type, text));
+
+        Prefabs.Register();
+        Scenes.Register();
+        UnityHost.LoadScene("MainMenu");
+
+        string line;
+        while ((line = Console.ReadLine()) != null)
+        {
+            try
+            {
+                Command(line.Trim());
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("! " + e.Message);
+            }
+            if (Application.quitRequested) break;
+        }
+        return 0;
+    }
+
+    static void Command(string line)
+    {
+        string[] words = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length == 0 || words[0].StartsWith("#")) return;
+
+        Console.WriteLine("> " + line);
+        switch (words[0])
+        {
+            case "wait":
+                UnityHost.Run(Number(words, 1));
+                break;
+            case "click":
+                Click(Find(words));
+                break;
+            case "set":
+                Set(Find(words), Number(words, 2));
+                break;
+            case "key":
+                Key(words[1], words.Length > 2 ? Number(words, 2) : (float?)null);
+                UnityHost.Step(FrameTime);
+                break;
+            case "mouse":
+                UnityHost.SetMouse(Number(words, 1), Number(words, 2));
+                break;
+            default:
+                Console.WriteLine("! unknown command: " + words[0]);
+                break;
+        }
+    }
+
+    static float Number(string[] words, int index)
+    {
+        return float.Parse(words[index], CultureInfo.InvariantCulture);
+    }
+
+    static GameObject Find(string[] words)
+    {
+        GameObject go = GameObject.Find(words[1]);
+        if (!go) throw new ArgumentException("no active object named " + words[1]);
+        return go;
+    }
+
+    static void Click(GameObject go)
+    {
+        Button button = go.GetComponent<Button>();
+        Toggle toggle = go.GetComponent<Toggle>();
+        if (button) button.Press();
+        else if (toggle) toggle.isOn = !toggle.isOn;
+        else throw new ArgumentException(go.name + " can't be clicked");
+    }
+
+    static void Set(GameObject go, float value)
+    {
+        Slider slider = go.GetComponent<Slider>();
+        Dropdown dropdown = go.GetComponent<Dropdown>();
+        if (slider) slider.value = value;
+        else if (dropdown) dropdown.value = (int)value;
+        else throw new ArgumentException(go.name + " has no value to set");
+    }
+
+    static void Key(string name, float? value)
+    {
+        Rewired.Player player = Game.Player;
+        PlayerController.Actions action;
+        if (Enum.TryParse(name, out action))
+        {
+            if (value.HasValue) player.SetAxis((int)action, value.Value, true);
+            else player.Press((int)action);
+        }
+        else if (value.HasValue)
+        {
+            throw new ArgumentException(name + " is not an action with a value");
+        }
+        else
+        {
+            UnityHost.Press(name);
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+/// <summary>
+/// A bar over a unit, such as its health or work, filled to Value from 0 to 1. It sits
+/// UnitRadius plus UnitRadiusOffset above the unit's position.
+/// </summary>
+public class UnitGauge : MonoBehaviour
+{
+    public float Value { get; set; }
+
+    public float UnitRadius { get; set; }
+
+    public float UnitRadiusOffset { get; set; }
+}
