@@ -45,7 +45,7 @@ public static class Program
         return 0;
     }
 
-    static void Command(string line)
+    public static void Command(string line)
     {
         string[] words = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
         if (words.Length == 0 || words[0].StartsWith("#")) return;

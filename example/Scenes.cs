@@ -6,11 +6,18 @@ using UnityEngine.UI;
 /// The game's scenes, as the scene files hold them: their objects, components, fields and the
 /// events wired in the inspector.
 /// </summary>
-public static class Scenes
+public static partial class Scenes
 {
     public static void Register()
     {
         UnityHost.RegisterScene("MainMenu", MainMenu);
+        UnityHost.RegisterScene("Options", Options);
+        UnityHost.RegisterScene("Credits", Credits);
+        UnityHost.RegisterScene("Overworld", Overworld);
+        UnityHost.RegisterScene("Planet", Planet);
+        UnityHost.RegisterScene("LevelEnd", LevelEnd);
+        UnityHost.RegisterScene("GameOver", () => GameOver(false));
+        UnityHost.RegisterScene("Victory", () => GameOver(true));
     }
 
     /// <summary>A grid of chunksX by chunksZ chunks of 16 by 16 cells, centred on the origin.</summary>
@@ -54,5 +61,119 @@ public static class Scenes
         overlay.confirmButton = Ui.Button(confirm.transform, "Confirm", overlay.OnConfirm);
         overlay.confirmLabel = overlay.confirmButton.GetComponentInChildren<Text>(true);
         overlay.cancelLabel = Ui.Button(confirm.transform, "Cancel", overlay.OnCancel).GetComponentInChildren<Text>(true);
+    }
+
+    static void Options()
+    {
+        EventSystem();
+        OptionsEvents options = new GameObject("OptionsEvents").AddComponent<OptionsEvents>();
+        options.optionsSnapshot = new GameObject("OptionsSnapshot").AddComponent<FMODUnity.StudioEventEmitter>();
+        options.optionsSnapshot.Event = "snapshot:/Options";
+        options.soundEffectTestEvent = "event:/UI/VolumeTest";
+        options.controlMapperPrefab = Prefabs.ControlMapper;
+
+        Transform canvas = Ui.Canvas("OptionsCanvas").transform;
+        options.mainCanvas = canvas.gameObject;
+
+        Transform nav = (options.navBarPanel = Ui.Object(canvas, "NavBar")).transform;
+        ToggleGroup pages = nav.gameObject.AddComponent<ToggleGroup>();
+        options.pageToggles = new[] { Ui.Toggle(nav, "GraphicsPage", pages), Ui.Toggle(nav, "SoundPage", pages), Ui.Toggle(nav, "GameplayPage", pages) };
+        options.pageToggles[0].onValueChanged.AddListener(on => options.OnGraphics());
+        options.pageToggles[1].onValueChanged.AddListener(on => options.OnSound());
+        options.pageToggles[2].onValueChanged.AddListener(on => options.OnGameplay());
+        Ui.Button(nav, "PrevPage", options.OnPrevPage);
+        Ui.Button(nav, "NextPage", options.OnNextPage);
+        options.selectAfterKeybinding = Ui.Button(nav, "Controls", options.OnControls).gameObject;
+        Ui.Button(nav, "Back", options.OnBack);
+
+        Transform graphics = (options.graphicsPanel = Ui.Object(canvas, "GraphicsPanel")).transform;
+        options.display = Ui.Dropdown(graphics, "Display");
+        options.resolution = Ui.Dropdown(graphics, "Resolution");
+        options.graphicsSelectFirst = options.resolution.gameObject;
+        options.quality = Ui.Dropdown(graphics, "Quality");
+        options.screenMode = Ui.Dropdown(graphics, "ScreenMode");
+        Ui.Button(graphics, "Apply", options.OnGraphicsApply);
+        options.uiScaleSlider = Ui.Slider(graphics, "UIScale", options.OnUIScale);
+        options.uiScaleText = Ui.Text(graphics, "UIScaleText");
+        Ui.Button(graphics, "ResetUIScale", options.OnResetUIScale);
+
+        Transform sound = (options.soundPanel = Ui.Object(canvas, "SoundPanel")).transform;
+        options.masterSlider = Ui.Slider(sound, "Master", options.OnMasterVolume);
+        options.musicSlider = Ui.Slider(sound, "Music", options.OnMusicVolume);
+        options.soundSlider = Ui.Slider(sound, "Sound", options.OnSoundVolume);
+        options.soundSelectFirst = options.masterSlider.gameObject;
+
+        Transform gameplay = (options.gameplayPanel = Ui.Object(canvas, "GameplayPanel")).transform;
+        options.edgePanSpeed = Ui.Slider(gameplay, "EdgePanSpeed", null);
+        options.gameplaySelectFirst = options.edgePanSpeed.gameObject;
+
+        options.switchPanel = Ui.Object(canvas, "SwitchPanel");
+        options.switchSelectFirst = options.switchPanel;
+    }
+
+    static void Credits()
+    {
+        EventSystem();
+        Transform canvas = Ui.Canvas("CreditsCanvas").transform;
+        CreditsEvents credits = canvas.gameObject.AddComponent<CreditsEvents>();
+        Ui.Text(canvas, "CreditsText", "CREDITS");
+        Ui.Button(canvas, "Back", credits.OnBack);
+    }
+
+    /// <summary>
+    /// The planet map: a button for each unlocked planet, named Planet and its index, that visits
+    /// it, with the planet's anomalies and warnings.
+    /// </summary>
+    static void Overworld()
+    {
+        EventSystem();
+        Transform canvas = Ui.Canvas("OverworldCanvas").transform;
+        foreach (SavedGame.Planet planet in Game.Instance.gameData.planets)
+        {
+            if (planet.locked) continue;
+            SavedGame.Planet p = planet;
+            Button button = Ui.Button(canvas, "Planet" + p.index, () =>
+            {
+                Debug.LogFormat("Visit {0} (tier {1}, {2}, {3})", p.name, p.tier, p.biome, p.layout);
+                Game.Instance.Visit(p);
+            });
+            button.GetComponentInChildren<Text>().text = p.name;
+            Ui.Text(button.transform, "Anomalies", p.GetAnomaliesString());
+            Ui.Text(button.transform, "Warning", p.GetWarningString());
+            Debug.LogFormat("Planet{0}: {1} tier {2} {3} {4}", p.index, p.name, p.tier, p.GetAnomaliesString().Replace("\n", " "), p.GetWarningString());
+        }
+        Ui.Button(canvas, "DebugUnlock", Game.Instance.DebugUnlockAllPlanets);
+    }
+
+    static void LevelEnd()
+    {
+        EventSystem();
+        Transform canvas = Ui.Canvas("LevelEndCanvas").transform;
+        LevelEndController end = canvas.gameObject.AddComponent<LevelEndController>();
+        end.statusLabel = Ui.Text(canvas, "Status").gameObject;
+        end.characterLineup = new GameObject[4];
+        for (int i = 0; i < end.characterLineup.Length; i++)
+        {
+            end.characterLineup[i] = Prefabs.LineupCharacter("Crew" + i);
+        }
+        end.testSet1 = new GameObject[0];
+        end.testSet2 = new GameObject[0];
+        end.testSet3 = new GameObject[0];
+        Ui.Button(canvas, "Continue", end.OnContinue);
+    }
+
+    static void GameOver(bool win)
+    {
+        EventSystem();
+        Transform canvas = Ui.Canvas("GameOverCanvas").transform;
+        GameOverController over = canvas.gameObject.AddComponent<GameOverController>();
+        over.missionInfoText = Ui.Text(canvas, "MissionInfo");
+        over.scroll = Ui.Object(canvas, "Scroll").GetComponent<RectTransform>();
+        over.scrollRate = 0.5f;
+        over.fadeImage = Ui.Object(canvas, "Fade").AddComponent<Image>();
+        over.fadeImage.color = new Color(0f, 0f, 0f, 0f);
+        over.continueButtonDelay = 2f;
+        over.ship = win ? new GameObject("Ship") : null;
+        over.continueButton = Ui.Button(canvas, "Continue", win ? (UnityEngine.Events.UnityAction)over.OnWinContinue : over.OnLoseContinue);
     }
 }

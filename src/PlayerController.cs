@@ -2,8 +2,11 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// The player's side of a level: the camera, the crew, the selection and the orders.
+/// The player's side of a level: the camera, the crew, the selection and the orders. When the
+/// Planet scene starts it generates the level and lands the ship and the crew. It wakes before the
+/// camera, which takes it in its Awake.
 /// </summary>
+[DefaultExecutionOrder(-500)]
 public class PlayerController : MonoBehaviour
 {
     /// <summary>The Rewired action ids that the player's input is read by.</summary>
@@ -23,6 +26,16 @@ public class PlayerController : MonoBehaviour
 
     public CameraController CameraController;
 
+    public LevelGenerator levelGenerator;
+
+    public GameObject shipPrefab;
+
+    public GameObject agentPrefab;
+
+    /// <summary>How far from the ship the crew land.</summary>
+    public float crewSpawnRadius = 3f;
+
+    [HideInInspector]
     public Ship ship;
 
     public bool Playing { get; set; }
@@ -63,6 +76,32 @@ public class PlayerController : MonoBehaviour
     private void Awake()
     {
         Instance = this;
+    }
+
+    /// <summary>
+    /// Makes the level, puts the ship at its start and the crew of the campaign around it, each
+    /// in its mode, and points the camera at the ship.
+    /// </summary>
+    private void Start()
+    {
+        levelGenerator.GenerateLevel();
+
+        Vector3 shipPos = levelGenerator.shipStartPos;
+        ship = Instantiate(shipPrefab, shipPos, Quaternion.identity, DynamicParent.World).GetComponent<Ship>();
+
+        List<AgentController.Mode> units = Game.Instance.gameData.units;
+        for (int i = 0; i < units.Count; i++)
+        {
+            Vector3 pos = shipPos + Util.PointOnCircle(crewSpawnRadius, i * Mathf.PI * 2f / units.Count);
+            AgentController agent = Instantiate(agentPrefab, DynamicParent.Units).GetComponent<AgentController>();
+            agent.Warp(pos);
+            agent.CurrentMode = units[i];
+        }
+
+        CameraController.target = shipPos;
+        CameraController.WarpToTarget();
+
+        Playing = true;
     }
 
     private void OnDestroy()

@@ -7,6 +7,19 @@ public class SpawnController : MonoBehaviour
 {
     public static SpawnController Instance { get; private set; }
 
+    private void Awake()
+    {
+        Instance = this;
+    }
+
+    private void OnDestroy()
+    {
+        if (Instance == this)
+        {
+            Instance = null;
+        }
+    }
+
     public void AddThreat(float amount)
     {
     }

@@ -169,3 +169,58 @@ public class HexGridTests : Host
         Assert.Equal(new[] { Index(0, 1) }, neighbours.ToArray());
     }
 }
+
+/// <summary>
+/// Job 9: the chunk meshes that draw a grid, and job 24: the map editor painting a cell.
+/// </summary>
+public class HexMeshTests : Host
+{
+    [Fact]
+    public void ChunksTriangulateTheirCellsAndWalls()
+    {
+        HexGrid grid = null;
+        UnityHost.Build(() => grid = Scenes.Grid("Grid", 1, 1));
+        HexCell cell = grid.GetCell(17);
+        cell.height = 2f;
+        cell.wallmask = (1 << 0) | (1 << 3);
+        cell.revealed = true;
+        grid.Refresh();
+
+        Mesh mesh = grid.GetComponentInChildren<MeshFilter>().mesh;
+        Assert.Equal(256 * 18, mesh.vertices.Length);
+        Assert.Equal(mesh.vertices.Length, mesh.triangles.Length);
+        Assert.Equal(2f, mesh.vertices[17 * 18].y);
+        Assert.Equal(1f, mesh.uv2[17 * 18].x);
+        Assert.Equal(0f, mesh.uv2[0].x);
+
+        // With walls on, each marked side adds a wall down to the ground.
+        grid.SetEnableWalls(true);
+        grid.Refresh();
+        mesh = grid.GetComponentInChildren<MeshFilter>().mesh;
+        Assert.Equal(256 * 18 + 2 * 6, mesh.vertices.Length);
+        Assert.Contains(mesh.vertices, v => v.y == 0f && (v - cell.localPosition).magnitude > 1f && (v - cell.localPosition).magnitude < 2f);
+
+        // A chunk marked dirty is rebuilt on the next frame.
+        cell.color = Color.red;
+        grid.GetChunkAtCoordinate(1, 1).Dirty = true;
+        UnityHost.Step();
+        Assert.Equal(Color.red, grid.GetComponentInChildren<MeshFilter>().mesh.colors[17 * 18]);
+    }
+
+    [Fact]
+    public void TheMapEditorPaintsTheCellUnderTheMouse()
+    {
+        Game.Instance.currentPlanet.layout = SavedGame.Layout.Open;
+        UnityHost.LoadScene("Planet");
+        Input("wait 0.1");
+        HexMapEditor editor = GameObject.Find("Debug").transform.Find("MapEditor").GetComponent<HexMapEditor>();
+        editor.gameObject.SetActive(true);
+        editor.SelectColor(1);
+
+        Input("mouse 640 360", "key Mouse0");
+        RaycastHit hit;
+        Assert.True(Physics.Raycast(PlayerController.Instance.Camera.ScreenPointToRay(new Vector3(640f, 360f, 0f)), out hit));
+        Assert.Equal(Color.red, editor.hexGrid.GetCellAtPoint(hit.point).color);
+        Assert.Equal(1, editor.hexGrid.Cells.Count(c => c.color == Color.red));
+    }
+}

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using UnityEngine;
@@ -14,6 +15,7 @@ using Xunit;
 public abstract class Host : IDisposable
 {
     protected readonly string saveDir = Path.Combine(Path.GetTempPath(), "tests-" + Guid.NewGuid().ToString("N"));
+    protected readonly List<string> log = new List<string>();
 
     protected Host()
     {
@@ -24,10 +26,28 @@ public abstract class Host : IDisposable
         typeof(Game).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         Prefabs.Register();
         Scenes.Register();
+        Debug.logMessageReceived += Log;
+    }
+
+    void Log(LogType type, string text)
+    {
+        log.Add(text);
+    }
+
+    /// <summary>Lines as the start reads them: wait, click, set, key, mouse.</summary>
+    protected static void Input(params string[] lines)
+    {
+        foreach (string line in lines) Program.Command(line);
+    }
+
+    protected static T Find<T>(string name)
+    {
+        return GameObject.Find(name).GetComponent<T>();
     }
 
     public void Dispose()
     {
+        Debug.logMessageReceived -= Log;
         Assert.Empty(UnityHost.Exceptions);
         if (Directory.Exists(saveDir)) Directory.Delete(saveDir, true);
     }

@@ -19,7 +19,7 @@ namespace UnityEngine
         static readonly List<Object> pendingDestroy = new List<Object>();
         static readonly List<KeyValuePair<float, Object>> delayedDestroy = new List<KeyValuePair<float, Object>>();
         static readonly Dictionary<Type, int> orders = new Dictionary<Type, int>();
-        static readonly Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
+        static readonly Dictionary<KeyValuePair<Type, string>, MethodInfo> methods = new Dictionary<KeyValuePair<Type, string>, MethodInfo>();
         static int loading;
         static int buildingAsset;
         static float fixedAccumulator;
@@ -35,7 +35,13 @@ namespace UnityEngine
 
         internal static IEnumerable<GameObject> Roots() { return roots.ToArray(); }
 
-        internal static IEnumerable<Component> LiveComponents() { return components.Where(c => !c.destroyed).ToArray(); }
+        /// <summary>Every component of the scene's objects, Transforms included.</summary>
+        internal static IEnumerable<Component> LiveComponents()
+        {
+            List<Component> list = new List<Component>();
+            foreach (GameObject root in roots) list.AddRange(Hierarchy(root));
+            return list;
+        }
 
         internal static void AddRoot(GameObject go)
         {
@@ -89,7 +95,7 @@ namespace UnityEngine
 
         static MethodInfo Method(Type t, string name)
         {
-            string key = t.FullName + ":" + name;
+            KeyValuePair<Type, string> key = new KeyValuePair<Type, string>(t, name);
             MethodInfo m;
             if (!methods.TryGetValue(key, out m))
             {
@@ -285,7 +291,7 @@ namespace UnityEngine
                     if (engineFields.Contains(f.Name) && t.Assembly == typeof(Engine).Assembly && (t == typeof(Object) || t == typeof(Component) || t == typeof(Transform))) continue;
                     bool copy = everyField || t.Assembly == typeof(Engine).Assembly
                         ? !f.IsInitOnly
-                        : (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && !f.IsNotSerialized && !f.IsInitOnly && Serializable(f.FieldType);
+                        : (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && !f.IsDefined(typeof(NonSerializedAttribute), false) && !f.IsInitOnly && Serializable(f.FieldType);
                     if (copy) f.SetValue(dst, CloneValue(f.GetValue(src), map));
                 }
             }
@@ -306,7 +312,8 @@ namespace UnityEngine
             object mapped;
             if (map.TryGetValue(value, out mapped)) return mapped;
             Type t = value.GetType();
-            if (value is Object || value is string || t.IsPrimitive || t.IsEnum || value is Delegate) return value;
+            if (value is Delegate d) return CloneDelegate(d, map);
+            if (value is Object || value is string || t.IsPrimitive || t.IsEnum) return value;
             if (value is Array a)
             {
                 Array copy = Array.CreateInstance(t.GetElementType(), a.Length);
@@ -333,6 +340,29 @@ namespace UnityEngine
                 return copy;
             }
             return value;
+        }
+
+        /// <summary>
+        /// A listener wired to the cloned hierarchy calls the copy, as the engine's persistent
+        /// listeners do; a closure over it gets a copy of the closure.
+        /// </summary>
+        static Delegate CloneDelegate(Delegate d, Dictionary<object, object> map)
+        {
+            object target = d.Target;
+            if (target == null || d.GetInvocationList().Length > 1) return d;
+            object mapped;
+            if (!map.TryGetValue(target, out mapped))
+            {
+                if (!target.GetType().IsDefined(typeof(System.Runtime.CompilerServices.CompilerGeneratedAttribute), false)) return d;
+                mapped = Activator.CreateInstance(target.GetType(), true);
+                foreach (FieldInfo f in target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                {
+                    object v = f.GetValue(target);
+                    object m;
+                    f.SetValue(mapped, v != null && map.TryGetValue(v, out m) ? m : v);
+                }
+            }
+            return Delegate.CreateDelegate(d.GetType(), mapped, d.Method);
         }
 
         //////////////////////////////////////////////////////////////////////////

@@ -281,12 +281,9 @@ namespace UnityEngine
 
         public static GameObject FindWithTag(string tag)
         {
-            foreach (GameObject root in Engine.Roots())
+            foreach (Component c in Engine.LiveComponents())
             {
-                foreach (Transform t in root.GetComponentsInChildren<Transform>())
-                {
-                    if (t.gameObject.tag == tag) return t.gameObject;
-                }
+                if (c is Transform && c.gameObject.tag == tag && c.gameObject.activeInHierarchy) return c.gameObject;
             }
             return null;
         }

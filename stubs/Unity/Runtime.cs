@@ -176,7 +176,8 @@ namespace UnityEngine
         internal static readonly HashSet<string> down = new HashSet<string>();
         internal static readonly HashSet<string> up = new HashSet<string>();
 
-        public static Vector3 mousePosition { get; set; }
+        /// <summary>The middle of the screen until the host moves it.</summary>
+        public static Vector3 mousePosition { get; set; } = new Vector3(640f, 360f, 0f);
 
         internal static void EndFrame()
         {

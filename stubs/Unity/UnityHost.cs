@@ -19,6 +19,7 @@ namespace UnityEngine
             Resources.assets.Clear();
             Exceptions.Clear();
             Input.held.Clear();
+            Input.mousePosition = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
             Input.EndFrame();
             Time.time = 0f;
             Time.unscaledTime = 0f;

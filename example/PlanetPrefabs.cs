@@ -1,0 +1,232 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// The prefabs of the Planet scene: the level's props, the ship and the crew. Art is a blank
+/// placeholder: an object with a renderer.
+/// </summary>
+public static partial class Prefabs
+{
+    public static GameObject WallCollider;
+    public static GameObject Ship;
+    public static GameObject Agent;
+    public static ModeSkinData Skins;
+    public static RigData Rigs;
+    public static GearData Gear;
+
+    /// <summary>A placeholder for art: an empty model with a renderer, registered under path.</summary>
+    static GameObject Blank(string path)
+    {
+        return UnityHost.Prefab(path, go => go.AddComponent<MeshRenderer>());
+    }
+
+    static GameObject Child(GameObject parent, string name)
+    {
+        GameObject go = new GameObject(name);
+        go.transform.SetParent(parent.transform, false);
+        return go;
+    }
+
+    static GameObject Line(string path)
+    {
+        return UnityHost.Prefab(path, go => go.AddComponent<LineRenderer>());
+    }
+
+    static GameObject Gauge(string path)
+    {
+        return UnityHost.Prefab(path, go =>
+        {
+            go.AddComponent<RectTransform>();
+            go.AddComponent<CopyPosition>();
+            go.AddComponent<UnitGauge>();
+        });
+    }
+
+    static void RegisterPlanet()
+    {
+        foreach (string biome in new[] { "Desert", "Ice", "Forest", "Boss" })
+        {
+            UnityHost.Prefab("Lighting/" + biome + "Lighting", go => go.AddComponent<Light>());
+            UnityHost.Prefab("FX/" + biome + "Particles", go => go.AddComponent<ParticleSystem>());
+            foreach (string art in new[] { "Rock", "Cliff", "Spire" }) Blank("Walls/" + biome + art);
+            foreach (string art in new[] { "Pebbles", "Boulder" }) Blank("Decor/" + biome + art);
+        }
+
+        WallCollider = UnityHost.Prefab(null, go =>
+        {
+            go.name = "WallCollider";
+            CapsuleCollider c = go.AddComponent<CapsuleCollider>();
+            c.radius = HexMetrics.innerRadius;
+            c.height = 4f;
+        });
+
+        Resource("Props/OreNode", global::Resource.Type.ore);
+        Resource("Props/CrystalNode", global::Resource.Type.crystal);
+        UnityHost.Prefab("Props/Den", go => go.AddComponent<MeshRenderer>());
+        UnityHost.Prefab("Props/EscapePod", go => go.AddComponent<MeshRenderer>());
+        UnityHost.Prefab("Pickups/OrePickup", go => go.AddComponent<MeshRenderer>());
+        UnityHost.Prefab("Pickups/CrystalPickup", go => go.AddComponent<MeshRenderer>());
+
+        Ship = UnityHost.Prefab("Units/Ship", go =>
+        {
+            go.AddComponent<MeshRenderer>();
+            go.AddComponent<Ship>();
+            Unit unit = go.AddComponent<Unit>();
+            unit.radius = 2.5f;
+            unit.targetable = false;
+            go.AddComponent<CapsuleCollider>().radius = 2.5f;
+            go.AddComponent<FoWRevealer>().radius = 8;
+        });
+
+        RegisterCrew();
+    }
+
+    /// <summary>A resource node: a unit that harvesters target.</summary>
+    static void Resource(string path, Resource.Type type)
+    {
+        UnityHost.Prefab(path, go =>
+        {
+            go.tag = "Resource";
+            go.AddComponent<MeshRenderer>();
+            Unit unit = go.AddComponent<Unit>();
+            unit.radius = 1f;
+            unit.isEnemyCombatTarget = false;
+            go.AddComponent<Resource>().type = type;
+            go.AddComponent<CapsuleCollider>().radius = 1f;
+        });
+    }
+
+    static void RegisterCrew()
+    {
+        // The crew's model: its bones, its parts for each mode, and the gear.
+        UnityHost.Prefab("Characters/Peep", go =>
+        {
+            Child(go, "Body").AddComponent<MeshRenderer>();
+            GameObject spine = Child(go, "Spine");
+            Child(spine, "Hand_R");
+            foreach (AgentController.Mode mode in System.Enum.GetValues(typeof(AgentController.Mode)))
+            {
+                Child(go, ("helmet_" + mode).ToLower()).AddComponent<MeshRenderer>();
+            }
+        });
+        foreach (string gear in new[] { "Rifle", "MedGun", "ToolGun", "Drill" })
+        {
+            UnityHost.Prefab("Characters/Gear/" + gear, go =>
+            {
+                go.AddComponent<MeshRenderer>();
+                Child(go, "Muzzle");
+            });
+        }
+        Blank("Characters/Gear/Kit");
+
+        Skins = ScriptableObject.CreateInstance<ModeSkinData>();
+        Skins.yaml = Resources.Load<TextAsset>("Data/skins");
+        Rigs = ScriptableObject.CreateInstance<RigData>();
+        Rigs.yaml = Resources.Load<TextAsset>("Data/rigs");
+        Gear = ScriptableObject.CreateInstance<GearData>();
+        Gear.yaml = Resources.Load<TextAsset>("Data/gear");
+
+        GameObject beam = UnityHost.Prefab("FX/Beam", go =>
+        {
+            go.AddComponent<LineRenderer>();
+            go.AddComponent<Beam>();
+        });
+        GameObject moveLine = UnityHost.Prefab("FX/MoveLine", go =>
+        {
+            go.AddComponent<LineRenderer>();
+            go.AddComponent<Effect>();
+        });
+
+        Agent = UnityHost.Prefab("Units/Agent", go =>
+        {
+            go.tag = "Player";
+            Unit unit = go.AddComponent<Unit>();
+            unit.selectable = true;
+            unit.radius = 0.5f;
+            unit.clickPriority = 2;
+            unit.selectionIndicatorPrefab = Blank("FX/SelectionRing");
+            unit.targetIndicatorPrefab = Blank("FX/TargetRing");
+
+            go.AddComponent<Rigidbody>().drag = 8f;
+            CapsuleCollider collider = go.AddComponent<CapsuleCollider>();
+            collider.center = new Vector3(0f, 1f, 0f);
+
+            HexGridAgent agent = go.AddComponent<HexGridAgent>();
+            agent.radius = 0.5f;
+            agent.speed = 40f;
+            agent.stoppingDistance = 0.3f;
+            agent.breakingDistance = 1.5f;
+
+            Health health = go.AddComponent<Health>();
+            health.startingHealth = 20;
+            health.healType = global::Health.HealType.Heal;
+            health.largeHitThreshold = 5;
+            health.healthBarPrefab = Gauge("UI/HealthBar");
+            health.healthBarRadiusOffset = 0.5f;
+
+            // Each Aim bool leads to the "aiming" state, and an attack is "busy" while it plays.
+            Animator animator = go.AddComponent<Animator>();
+            animator.boolTags = new Dictionary<string, string>
+            {
+                { "AimAttackReady", "aiming" }, { "AimHealReady", "aiming" }, { "AimRepairReady", "aiming" }, { "AimHarvestReady", "aiming" }
+            };
+            animator.stateTags = new Dictionary<string, string> { { "Attack", "busy" } };
+
+            Combat combat = go.AddComponent<Combat>();
+            combat.AttackRange = 6f;
+            combat.AttackPeriod = 1f;
+            combat.retargetPeriod = 0.5f;
+            combat.AttackDmg = 2;
+            combat.acquireRange = 8f;
+            combat.loseRange = 10f;
+            combat.requireTag = "Enemy";
+            combat.muzzles = new GameObject[0];
+            combat.shootFX = Line("FX/Shot");
+
+            foreach (Health.HealType type in new[] { global::Health.HealType.Heal, global::Health.HealType.Repair })
+            {
+                Medic medic = go.AddComponent<Medic>();
+                medic.HealType = type;
+                medic.HealPeriod = 1f;
+                medic.HealAmount = 2;
+                medic.beamPrefab = beam;
+                medic.acquireRange = 6f;
+                medic.loseRange = 8f;
+                medic.requireTag = "Player";
+            }
+
+            Harvester harvester = go.AddComponent<Harvester>();
+            harvester.HarvestPeriod = 1f;
+            harvester.HarvestAmount = 2;
+            harvester.beamPrefab = beam;
+            harvester.acquireRange = 4f;
+            harvester.loseRange = 6f;
+            harvester.requireTag = "Resource";
+
+            go.AddComponent<Beamer>().muzzles = new Transform[0];
+
+            ModeSkin skin = go.AddComponent<ModeSkin>();
+            skin.skinData = Skins;
+            skin.rigData = Rigs;
+            skin.gearData = Gear;
+
+            go.AddComponent<UnitSounds>().soundSetName = "crew";
+
+            AgentController controller = go.AddComponent<AgentController>();
+            controller.moveMarkerPrefab = Blank("FX/MoveMarker");
+            controller.moveLineFXPrefab = moveLine;
+            controller.swapModeFXPrefab = Blank("FX/SwapMode");
+            controller.swapModeGaugePrefab = Gauge("UI/SwapGauge");
+            controller.hunkerFXPrefab = Blank("FX/Hunker");
+            controller.deployFXPrefab = Blank("FX/Deploy");
+            controller.launchFXPrefab = Blank("FX/Launch");
+            controller.flashLight = Child(go, "FlashLight");
+            controller.flashLight.AddComponent<Light>();
+
+            go.AddComponent<FoWRevealer>().radius = 6;
+            go.GetComponent<FoWRevealer>().generateThreat = true;
+            go.AddComponent<Minimappable>().color = Color.green;
+            go.AddComponent<FootStepper>();
+        });
+    }
+}
