@@ -64,8 +64,8 @@ public static partial class Prefabs
         Resource("Props/CrystalNode", global::Resource.Type.crystal);
         UnityHost.Prefab("Props/Den", go => go.AddComponent<MeshRenderer>());
         UnityHost.Prefab("Props/EscapePod", go => go.AddComponent<MeshRenderer>());
-        UnityHost.Prefab("Pickups/OrePickup", go => go.AddComponent<MeshRenderer>());
-        UnityHost.Prefab("Pickups/CrystalPickup", go => go.AddComponent<MeshRenderer>());
+        Pickup("Pickups/OrePickup", global::Resource.Type.ore);
+        Pickup("Pickups/CrystalPickup", global::Resource.Type.crystal);
 
         Ship = UnityHost.Prefab("Units/Ship", go =>
         {
@@ -79,6 +79,85 @@ public static partial class Prefabs
         });
 
         RegisterCrew();
+        RegisterBuildings();
+    }
+
+    /// <summary>
+    /// The buildings: a placeholder that marks where one goes, and the building that the crew
+    /// raise there.
+    /// </summary>
+    static void RegisterBuildings()
+    {
+        GameObject gauge = Gauge("UI/WorkBar");
+
+        GameObject turret = UnityHost.Prefab("Buildings/Turret", go =>
+        {
+            Building(go, 30, "turret", gauge);
+            GameObject head = Child(go, "Head");
+            head.AddComponent<MeshRenderer>();
+            go.AddComponent<Turret>().turret = head;
+            Combat combat = go.AddComponent<Combat>();
+            combat.AttackRange = 8f;
+            combat.AttackPeriod = 1f;
+            combat.retargetPeriod = 0.3f;
+            combat.AttackDmg = 3;
+            combat.acquireRange = 10f;
+            combat.loseRange = 12f;
+            combat.requireTag = "Enemy";
+            combat.autoLockTargets = false;
+            combat.muzzles = new[] { Child(head, "Muzzle") };
+            combat.shootFX = Line("FX/TurretShot");
+            go.AddComponent<EngineerTurret>();
+        });
+
+        GameObject harvester = UnityHost.Prefab("Buildings/Harvester", go =>
+        {
+            Building(go, 20, "building", gauge);
+            Harvester h = go.AddComponent<Harvester>();
+            h.HarvestPeriod = 2f;
+            h.HarvestAmount = 1;
+            h.beamPrefab = Resources.Load<GameObject>("FX/Beam");
+            h.acquireRange = 5f;
+            h.loseRange = 6f;
+            h.requireTag = "Resource";
+            go.GetComponent<Beamer>().muzzles = new[] { Child(go, "Muzzle").transform };
+            go.AddComponent<EngineerHarvester>();
+        });
+
+        Placeholder("Buildings/TurretPlaceholder", turret);
+        Placeholder("Buildings/HarvesterPlaceholder", harvester);
+    }
+
+    static void Building(GameObject go, int health, string sounds, GameObject workBar)
+    {
+        go.tag = "Player";
+        go.AddComponent<MeshRenderer>();
+        Unit unit = go.AddComponent<Unit>();
+        unit.selectable = true;
+        unit.radius = 1f;
+        unit.selectionIndicatorPrefab = Resources.Load<GameObject>("FX/SelectionRing");
+        go.AddComponent<CapsuleCollider>().radius = 1f;
+        Health h = go.AddComponent<Health>();
+        h.startingHealth = health;
+        h.healType = global::Health.HealType.Repair;
+        h.workCompletionPrefab = workBar;
+        h.healthBarPrefab = Resources.Load<GameObject>("UI/HealthBar");
+        go.AddComponent<UnitSounds>().soundSetName = sounds;
+        go.AddComponent<Constructable>();
+        go.AddComponent<Blocker>().radius = 1;
+        go.AddComponent<Minimappable>().color = Color.blue;
+    }
+
+    static void Placeholder(string path, GameObject building)
+    {
+        UnityHost.Prefab(path, go =>
+        {
+            go.AddComponent<MeshRenderer>();
+            Unit unit = go.AddComponent<Unit>();
+            unit.radius = 1f;
+            unit.isEnemyCombatTarget = false;
+            go.AddComponent<Placeable>().completePrefab = building;
+        });
     }
 
     /// <summary>A resource node: a unit that harvesters target.</summary>
@@ -93,6 +172,24 @@ public static partial class Prefabs
             unit.isEnemyCombatTarget = false;
             go.AddComponent<Resource>().type = type;
             go.AddComponent<CapsuleCollider>().radius = 1f;
+        });
+    }
+
+    /// <summary>A loose piece of ore or crystal that the crew pick up by walking by.</summary>
+    static void Pickup(string path, Resource.Type type)
+    {
+        UnityHost.Prefab(path, go =>
+        {
+            Unit unit = go.AddComponent<Unit>();
+            unit.radius = 0.3f;
+            unit.targetable = false;
+            unit.isEnemyCombatTarget = false;
+            Pickup pickup = go.AddComponent<Pickup>();
+            pickup.resourceType = type;
+            pickup.amount = 1;
+            pickup.pickupRange = 1f;
+            pickup.hideModel = Child(go, "Model");
+            pickup.hideModel.AddComponent<MeshRenderer>();
         });
     }
 

@@ -67,6 +67,8 @@ public static partial class Scenes
         player.shipPrefab = Prefabs.Ship;
         player.agentPrefab = Prefabs.Agent;
 
+        ActionBar();
+
         // A debug tool, off unless switched on.
         GameObject editorObject = new GameObject("MapEditor");
         editorObject.transform.SetParent(new GameObject("Debug").transform, false);
@@ -74,6 +76,45 @@ public static partial class Scenes
         HexMapEditor editor = editorObject.AddComponent<HexMapEditor>();
         editor.hexGrid = visGrid;
         editor.colors = new[] { Color.white, Color.red, Color.green, Color.blue };
+    }
+
+    /// <summary>
+    /// The HUD's action bar: a button for each action of the action data, which does it when it
+    /// is enabled, and a button for each mode, which swaps the selected crew to it.
+    /// </summary>
+    static void ActionBar()
+    {
+        Transform bar = Ui.Object(Ui.Canvas("ActionBar").transform, "Actions").transform;
+        var actions = Game.ActionData.Actions;
+        AddAction(bar, "BuildTurret", new ActionBuild(actions["build_turret"]));
+        AddAction(bar, "BuildHarvester", new ActionBuild(actions["build_harvester"]));
+        AddAction(bar, "Cancel", new ActionCancelConstruction(actions["cancel"]));
+        AddAction(bar, "Scuttle", new ActionScuttleConstruction(actions["scuttle"]));
+        AddAction(bar, "Hunker", new ActionHunkerDown(actions["hunker"]));
+        AddAction(bar, "Evacuate", new ActionEvacuate(actions["evacuate"]));
+        AddAction(bar, "Launch", new ActionLaunch(actions["launch"]));
+
+        foreach (AgentController.Mode mode in System.Enum.GetValues(typeof(AgentController.Mode)))
+        {
+            AgentController.Mode m = mode;
+            Ui.Button(bar, mode.ToString(), () =>
+            {
+                foreach (Unit unit in PlayerController.Instance.Selected)
+                {
+                    AgentController agent = unit.GetComponent<AgentController>();
+                    if (agent) agent.SwapMode(m);
+                }
+            });
+        }
+    }
+
+    static void AddAction(Transform bar, string name, IActionBarAction action)
+    {
+        Ui.Button(bar, name, () =>
+        {
+            if (action.IsEnabled()) action.Do();
+            else Debug.LogFormat("{0} is not available: {1}", name, action.GetDescription());
+        });
     }
 
     static void SetPrivate(object target, string field, object value)

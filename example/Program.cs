@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -80,19 +81,30 @@ public static class Program
         return float.Parse(words[index], CultureInfo.InvariantCulture);
     }
 
+    /// <summary>The active object of that name; NAME#N is the Nth of several with the name.</summary>
     static GameObject Find(string[] words)
     {
-        GameObject go = GameObject.Find(words[1]);
+        string[] parts = words[1].Split('#');
+        int nth = parts.Length > 1 ? int.Parse(parts[1]) : 1;
+        GameObject go = UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.name == parts[0]).Skip(nth - 1).Select(t => t.gameObject).FirstOrDefault();
         if (!go) throw new ArgumentException("no active object named " + words[1]);
         return go;
     }
 
+    /// <summary>Presses a button or flips a toggle; anything else is clicked where it shows on the screen.</summary>
     static void Click(GameObject go)
     {
         Button button = go.GetComponent<Button>();
         Toggle toggle = go.GetComponent<Toggle>();
         if (button) button.Press();
         else if (toggle) toggle.isOn = !toggle.isOn;
+        else if (Camera.main)
+        {
+            Vector3 screen = Camera.main.WorldToScreenPoint(go.transform.position);
+            UnityHost.SetMouse(screen.x, screen.y);
+            Game.Player.Press((int)PlayerController.Actions.Select);
+            UnityHost.Step(FrameTime);
+        }
         else throw new ArgumentException(go.name + " can't be clicked");
     }
 

@@ -34,9 +34,11 @@ public class Placeable : MonoBehaviour {
 		// frame won't refund as well.
 		IsPlaceComplete = true;
 
-		// Create complete prefab
+		// Create complete prefab; it starts unbuilt, and keeps the action it was built by.
 		{
-			Instantiate( completePrefab, transform.position, transform.rotation, DynamicParent.World );
+			GameObject building = Instantiate( completePrefab, transform.position, transform.rotation, DynamicParent.World );
+			building.GetComponent<Constructable>().build_action = build_action;
+			building.GetComponent<Health>().StartBuild();
 			Destroy(gameObject);
 		}
 	}

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 /// <summary>
 /// The player's side of a level: the camera, the crew, the selection and the orders. When the
@@ -17,7 +18,8 @@ public class PlayerController : MonoBehaviour
         ZoomIn,
         ZoomOut,
         DragPan,
-        CamFollow
+        CamFollow,
+        Select
     }
 
     public static PlayerController Instance { get; private set; }
@@ -35,6 +37,13 @@ public class PlayerController : MonoBehaviour
     /// <summary>How far from the ship the crew land.</summary>
     public float crewSpawnRadius = 3f;
 
+    /// <summary>How far from the ship's edge the crew must be to leave with it.</summary>
+    public float launchRange = 4f;
+
+    /// <summary>How close a crew member comes to a unit it is sent to.</summary>
+    public float followApproachMin = 1f;
+    public float followApproachMax = 2f;
+
     [HideInInspector]
     public Ship ship;
 
@@ -47,6 +56,11 @@ public class PlayerController : MonoBehaviour
     private List<AgentController> agents = new List<AgentController>();
 
     private List<Unit> selected = new List<Unit>();
+
+    private Unit hovered;
+
+    /// <summary>The action whose building is being placed, or null.</summary>
+    private ActionData.Action placing;
 
     public List<AgentController> Agents
     {
@@ -104,12 +118,137 @@ public class PlayerController : MonoBehaviour
         Playing = true;
     }
 
+    private void Update()
+    {
+        if (!Playing)
+        {
+            return;
+        }
+
+        selected.RemoveAll(unit => !unit);
+
+        // With no crew left the mission is lost.
+        if (agents.Count == 0)
+        {
+            Debug.Log("No crew left");
+            Playing = false;
+            SceneManager.LoadScene("GameOver");
+            return;
+        }
+
+        Vector3 mouse = Game.Player.controllers.Mouse.screenPosition;
+        Unit unit = UnitAt(mouse);
+        if (unit != hovered)
+        {
+            if (hovered)
+            {
+                hovered.Hovered = false;
+            }
+            if (unit)
+            {
+                unit.Hovered = true;
+            }
+            hovered = unit;
+        }
+
+        if (Game.Player.GetButtonDown((int)Actions.Select))
+        {
+            Vector3 ground;
+            bool onGround = CameraController.RaycastScreenToGround(mouse, out ground);
+
+            if (placing != null)
+            {
+                if (onGround)
+                {
+                    Place(ground);
+                }
+            }
+            else if (unit && unit.selectable)
+            {
+                Select(unit);
+            }
+            else if (unit && unit.targetable)
+            {
+                FollowOrder(unit);
+            }
+            else if (onGround)
+            {
+                MoveOrder(ground);
+            }
+        }
+    }
+
     private void OnDestroy()
     {
         if (Instance == this)
         {
             Instance = null;
         }
+    }
+
+    /// <summary>The unit under a screen point with the highest click priority, the nearest of equals.</summary>
+    private Unit UnitAt(Vector3 screenPt)
+    {
+        Unit best = null;
+        foreach (RaycastHit hit in CameraController.RaycastScreenToGameObjectAll(screenPt, Physics.DefaultRaycastLayers))
+        {
+            Unit unit = hit.collider.GetComponentInParent<Unit>();
+            if (unit && (!best || unit.clickPriority > best.clickPriority))
+            {
+                best = unit;
+            }
+        }
+        return best;
+    }
+
+    private void Select(Unit unit)
+    {
+        foreach (Unit old in selected)
+        {
+            old.IsSelected = false;
+        }
+        selected.Clear();
+
+        selected.Add(unit);
+        unit.IsSelected = true;
+        Debug.LogFormat("Selected {0}", unit.name);
+    }
+
+    private void MoveOrder(Vector3 ground)
+    {
+        foreach (AgentController agent in SelectedAgents())
+        {
+            if (!agent.DisallowMoveOrder)
+            {
+                agent.Targeter.Unfollow();
+                agent.SetDestination(ground);
+            }
+        }
+    }
+
+    private void FollowOrder(Unit target)
+    {
+        foreach (AgentController agent in SelectedAgents())
+        {
+            if (!agent.DisallowMoveOrder)
+            {
+                agent.Targeter.Follow(target, followApproachMin, followApproachMax);
+            }
+        }
+    }
+
+    private List<AgentController> SelectedAgents()
+    {
+        List<AgentController> list = new List<AgentController>();
+        foreach (Unit unit in selected)
+        {
+            AgentController agent = unit.GetComponent<AgentController>();
+            if (agent)
+            {
+                list.Add(agent);
+            }
+        }
+        return list;
     }
 
     public void Add(AgentController agent)
@@ -127,21 +266,95 @@ public class PlayerController : MonoBehaviour
         return selected.Contains(agent.Unit);
     }
 
+    /// <summary>
+    /// The next click on the ground places the action's building there, if the campaign can pay
+    /// for it.
+    /// </summary>
     public void BeginPlacing(ActionData.Action action)
     {
+        foreach (var kvp in action.cost)
+        {
+            if (Game.Instance.gameData.resources[kvp.Key] < kvp.Value)
+            {
+                Debug.LogFormat("Not enough {0} to build {1}", kvp.Key, action.build);
+                return;
+            }
+        }
+        placing = action;
     }
 
+    /// <summary>
+    /// Pays for the building and puts its placeholder down. The selected crew go to it, and the
+    /// first to arrive completes it; with nobody going, the placeholder refunds itself.
+    /// </summary>
+    private void Place(Vector3 ground)
+    {
+        ActionData.Action action = placing;
+        placing = null;
+
+        foreach (var kvp in action.cost)
+        {
+            Game.Instance.gameData.resources[kvp.Key] -= kvp.Value;
+        }
+
+        Vector3 pos = MapController.Instance.GroundGrid.GetTileCenterFromPoint(ground);
+        GameObject placeholder = Instantiate(Resources.Load<GameObject>(action.build), pos, Quaternion.identity, DynamicParent.World);
+        placeholder.GetComponent<Placeable>().build_action = action;
+        Debug.LogFormat("Placing {0} at {1}", action.build, pos);
+
+        FollowOrder(placeholder.GetComponent<Unit>());
+    }
+
+    /// <summary>Takes down the selected building while it is still being built, and refunds it.</summary>
     public void CancelConstruction()
     {
+        Unit unit = SelectedUnit;
+        Constructable cons = unit ? unit.GetComponent<Constructable>() : null;
+
+        if (cons && unit.health && unit.health.UnderConstruction)
+        {
+            RefundCostResources(cons.build_action.cost);
+            Destroy(cons.gameObject);
+        }
     }
 
+    /// <summary>Sends the crew to the ship, or calls them off.</summary>
     public void Evacuate(bool evac)
     {
         Evacuating = evac;
+
+        foreach (AgentController agent in agents)
+        {
+            agent.Evacuate(evac, ship.transform.position);
+        }
     }
 
+    /// <summary>
+    /// Leaves the planet with the crew that are at the ship; the others stay behind. The campaign
+    /// is saved, and the level end screen shows what was brought back. Leaving with nobody is a
+    /// loss.
+    /// </summary>
     public void Launch()
     {
+        Unit shipUnit = ship.GetComponent<Unit>();
+        List<AgentController.Mode> units = new List<AgentController.Mode>();
+
+        foreach (AgentController agent in agents)
+        {
+            if (!agent.Health.IsDead && agent.Unit.GetDistance(shipUnit) <= launchRange)
+            {
+                units.Add(agent.CurrentMode);
+                agent.OnLaunch();
+            }
+        }
+
+        Debug.LogFormat("Launch with {0} of {1} crew", units.Count, agents.Count);
+        Playing = false;
+        Evacuating = false;
+        Game.Instance.gameData.units = units;
+        Game.Instance.Save();
+
+        SceneManager.LoadScene(units.Count > 0 ? "LevelEnd" : "GameOver");
     }
 
     public void HarvestResource(Resource.Type type, int amount)

@@ -2,7 +2,8 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// A node that harvesters take ore or crystal from.
+/// A node that harvesters take ore or crystal from. Its supply starts at startingSupply, which
+/// the level generator sets.
 /// </summary>
 public class Resource : MonoBehaviour
 {
@@ -20,8 +21,18 @@ public class Resource : MonoBehaviour
 
     private List<Unit> workers = new List<Unit>();
 
+    void Start()
+    {
+        CurrentSupply = startingSupply;
+    }
+
+    /// <summary>Takes up to amount from the supply into the campaign's resources.</summary>
     public void DoWork(int amount)
     {
+        int taken = Mathf.Min(amount, CurrentSupply);
+        CurrentSupply -= taken;
+
+        PlayerController.Instance.HarvestResource(type, taken);
     }
 
     public void AddWorker(Unit worker)

@@ -12,9 +12,10 @@ namespace UnityEngine
         /// <summary>Exceptions thrown by the scripts' messages; the engine logs them and goes on.</summary>
         public static readonly List<Exception> Exceptions = new List<Exception>();
 
-        /// <summary>Forgets every object, scene, prefab, input and the clock.</summary>
+        /// <summary>Destroys every object, and forgets the scenes, prefabs, input and the clock.</summary>
         public static void Reset()
         {
+            foreach (GameObject root in Engine.Roots()) Engine.DestroyNow(root);
             Engine.Reset();
             Resources.assets.Clear();
             Exceptions.Clear();
