@@ -55,7 +55,7 @@ public static class Program
         switch (words[0])
         {
             case "wait":
-                UnityHost.Run(Number(words, 1));
+                for (int i = Mathf.Max(1, Mathf.RoundToInt(Number(words, 1) / FrameTime)); i > 0; i--) Frame();
                 break;
             case "click":
                 Click(Find(words));
@@ -65,7 +65,7 @@ public static class Program
                 break;
             case "key":
                 Key(words[1], words.Length > 2 ? Number(words, 2) : (float?)null);
-                UnityHost.Step(FrameTime);
+                Frame();
                 break;
             case "mouse":
                 UnityHost.SetMouse(Number(words, 1), Number(words, 2));
@@ -73,6 +73,31 @@ public static class Program
             default:
                 Console.WriteLine("! unknown command: " + words[0]);
                 break;
+        }
+    }
+
+    static string shownScene;
+    static int sceneFrames;
+
+    /// <summary>
+    /// One frame. The frame after a scene has loaded, its texts are printed: what the screen
+    /// shows.
+    /// </summary>
+    static void Frame()
+    {
+        UnityHost.Step(FrameTime);
+        if (UnityHost.ActiveScene != shownScene)
+        {
+            shownScene = UnityHost.ActiveScene;
+            sceneFrames = 0;
+        }
+        if (++sceneFrames == 2)
+        {
+            Console.WriteLine("[screen {0}]", shownScene);
+            foreach (Text text in UnityEngine.Object.FindObjectsOfType<Text>())
+            {
+                if (text.text.Trim().Length > 0) Console.WriteLine("  {0}: {1}", text.name, text.text.Trim().Replace("\n", " | "));
+            }
         }
     }
 
@@ -103,7 +128,7 @@ public static class Program
             Vector3 screen = Camera.main.WorldToScreenPoint(go.transform.position);
             UnityHost.SetMouse(screen.x, screen.y);
             Game.Player.Press((int)PlayerController.Actions.Select);
-            UnityHost.Step(FrameTime);
+            Frame();
         }
         else throw new ArgumentException(go.name + " can't be clicked");
     }

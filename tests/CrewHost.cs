@@ -20,10 +20,19 @@ public abstract class CrewHost : Host
         return PlayerController.Instance.Agents[i];
     }
 
-    /// <summary>An open cell centre near a point, for units and orders to go to.</summary>
-    protected static Vector3 OpenNear(Vector3 pos, float dx, float dz)
+    /// <summary>The centre of an open cell about distance away from pos, in sight of it.</summary>
+    protected static Vector3 InSight(Vector3 pos, float distance)
     {
-        return MapController.Instance.GroundGrid.GetClosestUnblockedTileCenter(pos + new Vector3(dx, 0f, dz), pos, 6);
+        HexGrid grid = MapController.Instance.GroundGrid;
+        for (int angle = 0; angle < 360; angle += 15)
+        {
+            Vector3 p = grid.GetTileCenterFromPoint(pos + Util.PointOnCircle(distance, angle * Mathf.Deg2Rad));
+            if (grid.HasLOS(pos, p) && grid.IsPathClear(pos, p, new Pathfinder.PathParams()))
+            {
+                return p;
+            }
+        }
+        throw new System.InvalidOperationException("nothing open in sight");
     }
 
     /// <summary>A creature stand-in: a targetable unit tagged Enemy with health, at pos.</summary>

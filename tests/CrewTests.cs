@@ -19,7 +19,7 @@ public class CrewTests : CrewHost
         Assert.True(first.Selected);
         Assert.True(first.Unit.IsSelected);
 
-        Vector3 target = OpenNear(first.transform.position, 5f, 0f);
+        Vector3 target = InSight(first.transform.position, 5f);
         ClickGround(target);
         Input("wait 4");
         Assert.True((first.transform.position - target).magnitude < 1.5f);
@@ -40,7 +40,7 @@ public class CrewTests : CrewHost
     public void CrewLeftBehindAreLostAndNoCrewIsAGameOver()
     {
         Land();
-        Crew(0).Warp(OpenNear(Crew(0).transform.position, 12f, 0f));
+        Crew(0).Warp(InSight(Crew(0).transform.position, 12f));
         PlayerController.Instance.Evacuate(true);
         Crew(0).SetDestination(Crew(0).transform.position);
         PlayerController.Instance.Launch();
@@ -91,7 +91,7 @@ public class CrewTests : CrewHost
         Assert.Equal(18, agent.Health.currentHealth);
 
         Vector3 before = agent.transform.position;
-        ClickGround(OpenNear(before, 5f, 0f));
+        ClickGround(InSight(before, 5f));
         Input("wait 1");
         Assert.Equal(before, agent.transform.position);
 
