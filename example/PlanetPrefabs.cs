@@ -62,8 +62,6 @@ public static partial class Prefabs
 
         Resource("Props/OreNode", global::Resource.Type.ore);
         Resource("Props/CrystalNode", global::Resource.Type.crystal);
-        UnityHost.Prefab("Props/Den", go => go.AddComponent<MeshRenderer>());
-        UnityHost.Prefab("Props/EscapePod", go => go.AddComponent<MeshRenderer>());
         Pickup("Pickups/OrePickup", global::Resource.Type.ore);
         Pickup("Pickups/CrystalPickup", global::Resource.Type.crystal);
 
@@ -80,6 +78,7 @@ public static partial class Prefabs
 
         RegisterCrew();
         RegisterBuildings();
+        RegisterEnemies();
     }
 
     /// <summary>

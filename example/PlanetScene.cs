@@ -34,7 +34,7 @@ public static partial class Scenes
         generator.fogGrid = fogGrid;
         generator.wallCollider = Prefabs.WallCollider;
 
-        new GameObject("PlanetController").AddComponent<PlanetController>();
+        new GameObject("PlanetController").AddComponent<PlanetController>().meteorPrefab = Prefabs.Meteor;
         new GameObject("SpawnController").AddComponent<SpawnController>();
 
         // The ground that clicks land on.

@@ -332,7 +332,8 @@ public class PlayerController : MonoBehaviour
     /// <summary>
     /// Leaves the planet with the crew that are at the ship; the others stay behind. The campaign
     /// is saved, and the level end screen shows what was brought back. Leaving with nobody is a
-    /// loss.
+    /// loss; leaving the boss's planet, which the ship can only do once the boss is beaten, wins
+    /// the game.
     /// </summary>
     public void Launch()
     {
@@ -354,7 +355,14 @@ public class PlayerController : MonoBehaviour
         Game.Instance.gameData.units = units;
         Game.Instance.Save();
 
-        SceneManager.LoadScene(units.Count > 0 ? "LevelEnd" : "GameOver");
+        if (units.Count == 0)
+        {
+            SceneManager.LoadScene("GameOver");
+        }
+        else
+        {
+            SceneManager.LoadScene(Game.Instance.currentPlanet.boss ? "Victory" : "LevelEnd");
+        }
     }
 
     public void HarvestResource(Resource.Type type, int amount)

@@ -239,12 +239,16 @@ namespace UnityEngine
     /// <summary>
     /// Keeps its parameters. The prefab says which state tag each bool leads to (boolTags) and
     /// which tag a played state has (stateTags), the part that an animator controller asset plays.
-    /// A trigger or Play puts it in that state for stateLength seconds, or until Rebind.
+    /// A trigger or Play puts it in that state for stateLength seconds, or until Rebind. At the
+    /// end of a played state, the method that stateEvents names for it is called on the
+    /// GameObject's scripts, as an animation event would be.
     /// </summary>
     public class Animator : Behaviour
     {
         public Dictionary<string, string> boolTags = new Dictionary<string, string>();
         public Dictionary<string, string> stateTags = new Dictionary<string, string>();
+        public Dictionary<string, string> stateEvents = new Dictionary<string, string>();
+        bool eventDue;
         public float stateLength = 0.5f;
         public float speed = 1f;
         float playedAt;
@@ -253,9 +257,27 @@ namespace UnityEngine
         readonly HashSet<string> triggers = new HashSet<string>();
         string state = "";
 
-        public void Play(string stateName) { state = stateName; playedAt = Time.time; }
+        /// <summary>A state that is already playing goes on rather than starting over.</summary>
+        public void Play(string stateName)
+        {
+            if (stateName == state && Time.time - playedAt < stateLength) return;
+            state = stateName;
+            playedAt = Time.time;
+            eventDue = stateEvents.ContainsKey(stateName);
+        }
+
+        void Update()
+        {
+            if (eventDue && Time.time - playedAt >= stateLength)
+            {
+                eventDue = false;
+                foreach (Component c in go.components.ToArray())
+                {
+                    if (c is MonoBehaviour) Engine.Send(c, stateEvents[state]);
+                }
+            }
+        }
         public void Play(string stateName, int layer) { Play(stateName); }
-        public void Play(string stateName, int layer, float normalizedTime) { Play(stateName); }
 
         public void SetBool(string name, bool value) { bools[name] = value; }
         public bool GetBool(string name) { bool b; return bools.TryGetValue(name, out b) && b; }
@@ -277,6 +299,7 @@ namespace UnityEngine
             floats.Clear();
             triggers.Clear();
             state = "";
+            eventDue = false;
         }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer)

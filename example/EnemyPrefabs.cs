@@ -1,0 +1,132 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// The prefabs of the creatures and hazards: dens, creatures, guards, the boss, worms, bombers,
+/// meteors and crashed pods.
+/// </summary>
+public static partial class Prefabs
+{
+    public static GameObject Meteor;
+
+    static void RegisterEnemies()
+    {
+        UnityHost.Prefab("Props/Den", go =>
+        {
+            go.AddComponent<MeshRenderer>();
+            Spawner den = go.AddComponent<Spawner>();
+            den.coolDown = 1f;
+            den.attackCooldown = 3f;
+            den.spawnTargetName = "Ship(Clone)";
+        });
+
+        Creature("Enemies/Bug", 10, "creature", null);
+        Creature("Enemies/Guard", 15, "creature", go => go.GetComponent<EnemyController>().leash = true);
+        Creature("Enemies/Bomber", 8, "creature", go =>
+        {
+            // Its attack ends in the blast.
+            go.GetComponent<Combat>().instantDamage = false;
+            go.GetComponent<Animator>().stateEvents = new Dictionary<string, string> { { "Attack", "Detonate" } };
+            Bomb(go, 6, 3f);
+        });
+        Creature("Enemies/Worm", 20, "worm", go =>
+        {
+            Worm worm = go.AddComponent<Worm>();
+            worm.emerged = 0.6f;
+            worm.submerged = 0.1f;
+            worm.submergeHiddenObjects = new[] { go.transform.Find("Model").gameObject };
+        });
+        Creature("Enemies/Boss", 200, "boss", go =>
+        {
+            go.GetComponent<Unit>().radius = 2f;
+            go.GetComponent<Combat>().AttackDmg = 6;
+            FinalBoss boss = go.AddComponent<FinalBoss>();
+            boss.markerPrefab = Blank("FX/BossMarker");
+            go.GetComponent<Animator>().stateEvents = new Dictionary<string, string> { { "Escape", "OnEscapeComplete" } };
+        });
+
+        Meteor = UnityHost.Prefab("Hazards/Meteor", go =>
+        {
+            go.AddComponent<Unit>().isEnemyCombatTarget = false;
+            go.GetComponent<Unit>().targetable = false;
+            go.AddComponent<UnitSounds>().soundSetName = "bomb";
+            Bomb(go, 5, 3f);
+            go.AddComponent<MeteorLander>().meteorPrefab = Blank("Hazards/MeteorRock");
+        });
+
+        UnityHost.Prefab("Props/EscapePod", go =>
+        {
+            go.tag = "Player";
+            go.AddComponent<MeshRenderer>();
+            Unit unit = go.AddComponent<Unit>();
+            unit.radius = 1f;
+            unit.isEnemyCombatTarget = false;
+            go.AddComponent<CapsuleCollider>().radius = 1f;
+            Health health = go.AddComponent<Health>();
+            health.startingHealth = 10;
+            health.healType = global::Health.HealType.Repair;
+            go.AddComponent<UnitSounds>().soundSetName = "building";
+            GameObject icon = Child(go, "EngineerIcon");
+            icon.AddComponent<Image>();
+            go.AddComponent<RequiredUnitMode>().icon = icon;
+            go.AddComponent<CrashedEscapePod>();
+            SpawnOnDeath rescue = go.AddComponent<SpawnOnDeath>();
+            rescue.spawnPrefab = Agent;
+            rescue.spawnSound = new[] { "die" };
+        });
+    }
+
+    static void Bomb(GameObject go, int damage, float range)
+    {
+        go.AddComponent<Targeter>();
+        AOEBomb bomb = go.AddComponent<AOEBomb>();
+        bomb.attackDmg = damage;
+        bomb.attackRange = range;
+        bomb.requireTag = "Player";
+        bomb.detonationPrefab = Blank("FX/Blast");
+    }
+
+    /// <summary>A creature that hunts the crew, with its own extras.</summary>
+    static void Creature(string path, int health, string sounds, System.Action<GameObject> extra)
+    {
+        UnityHost.Prefab(path, go =>
+        {
+            go.tag = "Enemy";
+            Child(go, "Model").AddComponent<MeshRenderer>();
+            Unit unit = go.AddComponent<Unit>();
+            unit.radius = 0.6f;
+            go.AddComponent<Rigidbody>().drag = 8f;
+            go.AddComponent<CapsuleCollider>().radius = 0.6f;
+
+            HexGridAgent agent = go.AddComponent<HexGridAgent>();
+            agent.radius = 0.6f;
+            agent.speed = 32f;
+            agent.stoppingDistance = 0.5f;
+            agent.breakingDistance = 1.5f;
+
+            Health h = go.AddComponent<Health>();
+            h.startingHealth = health;
+            h.largeHitThreshold = 3;
+            h.healthBarPrefab = Resources.Load<GameObject>("UI/HealthBar");
+
+            Animator animator = go.AddComponent<Animator>();
+            animator.stateTags = new Dictionary<string, string> { { "Attack", "busy" } };
+
+            Combat combat = go.AddComponent<Combat>();
+            combat.AttackRange = 1.5f;
+            combat.AttackPeriod = 1.5f;
+            combat.retargetPeriod = 0.5f;
+            combat.AttackDmg = 2;
+            combat.acquireRange = 8f;
+            combat.loseRange = 12f;
+            combat.requireTag = "Player";
+            combat.muzzles = new GameObject[0];
+
+            go.AddComponent<EnemyController>();
+            go.AddComponent<UnitSounds>().soundSetName = sounds;
+            go.AddComponent<Minimappable>().color = Color.red;
+            if (extra != null) extra(go);
+        });
+    }
+}
