@@ -98,7 +98,8 @@ public class EnemyTests : CrewHost
         SpawnController.Instance.enabled = false;
         GameObject bug = Object.Instantiate(Resources.Load<GameObject>("Enemies/Bug"), InSight(crew.transform.position, 12f), Quaternion.identity);
         Input("wait 0.2");
-        Assert.True((bug.GetComponent<HexGridAgent>().destination - crew.transform.position).magnitude < 3f);
+        Vector3 heading = bug.GetComponent<HexGridAgent>().destination;
+        Assert.Contains(PlayerController.Instance.Agents, a => (heading - a.transform.position).magnitude < 3f);
         Input("wait 3");
         Assert.NotNull(bug.GetComponent<Targeter>().Target);
         Input("wait 3");

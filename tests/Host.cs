@@ -17,9 +17,13 @@ public abstract class Host : IDisposable
     protected readonly string saveDir = Path.Combine(Path.GetTempPath(), "tests-" + Guid.NewGuid().ToString("N"));
     protected readonly List<string> log = new List<string>();
 
+    /// <summary>Each test makes the same levels every run.</summary>
+    const int Seed = 1;
+
     protected Host()
     {
         UnityHost.Reset();
+        UnityEngine.Random.InitState(Seed);
         Rewired.ReInput.Reset();
         FMODUnity.RuntimeManager.Reset();
         Application.persistentDataPath = saveDir;
