@@ -21,7 +21,13 @@ public static partial class Prefabs
             den.spawnTargetName = "Ship(Clone)";
         });
 
-        Creature("Enemies/Bug", 10, "creature", null);
+        Creature("Enemies/Bug", 10, "creature", go =>
+        {
+            BeeMoveSounds buzz = go.AddComponent<BeeMoveSounds>();
+            buzz.Sound = "move";
+            buzz.MoveParameter = "Moving";
+            buzz.emitter = Child(go, "Buzz").AddComponent<FMODUnity.StudioEventEmitter>();
+        });
         Creature("Enemies/Guard", 15, "creature", go => go.GetComponent<EnemyController>().leash = true);
         Creature("Enemies/Bomber", 8, "creature", go =>
         {

@@ -323,6 +323,9 @@ public static partial class Prefabs
             go.GetComponent<FoWRevealer>().generateThreat = true;
             go.AddComponent<Minimappable>().color = Color.green;
             go.AddComponent<FootStepper>();
+            MoveSoundController moveSound = go.AddComponent<MoveSoundController>();
+            moveSound.Sound = "move";
+            moveSound.emitter = Child(go, "MoveSound").AddComponent<FMODUnity.StudioEventEmitter>();
         });
     }
 }

@@ -13,6 +13,7 @@ public static partial class Scenes
     static void Planet()
     {
         EventSystem();
+        Music("event:/Music/Planet");
         DynamicParent parents = new GameObject("DynamicParent").AddComponent<DynamicParent>();
         typeof(DynamicParent).GetField("hud", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
             .SetValue(parents, Ui.Canvas("HUD"));
@@ -59,6 +60,9 @@ public static partial class Scenes
         fogCamera.orthographic = true;
         fogCamera.orthographicSize = 100f;
         fog.orthoRevealCamera = fogCamera;
+        ReplacementShaderEffect reveal = fogCamera.gameObject.AddComponent<ReplacementShaderEffect>();
+        reveal.replacementShader = Shader.Find("Hidden/FogReveal");
+        reveal.replacementName = "RenderType";
 
         PlayerController player = new GameObject("PlayerController").AddComponent<PlayerController>();
         player.Camera = camera.GetComponent<Camera>();
@@ -84,7 +88,10 @@ public static partial class Scenes
     /// </summary>
     static void ActionBar()
     {
-        Transform bar = Ui.Object(Ui.Canvas("ActionBar").transform, "Actions").transform;
+        Transform hud = Ui.Canvas("ActionBar").transform;
+        Ui.Object(hud, "Minimap").AddComponent<MinimapPanel>().GetComponent<RectTransform>().sizeDelta = new Vector2(200f, 200f);
+        Ui.Object(hud, "Reticle").AddComponent<ReticleController>();
+        Transform bar = Ui.Object(hud, "Actions").transform;
         var actions = Game.ActionData.Actions;
         AddAction(bar, "BuildTurret", new ActionBuild(actions["build_turret"]));
         AddAction(bar, "BuildHarvester", new ActionBuild(actions["build_harvester"]));

@@ -26,6 +26,7 @@ public static class Program
         Debug.logMessageReceived += (type, text) =>
             Console.WriteLine(type == LogType.Log ? text : string.Format("[{0}] {1}", type, text));
 
+        Controls.Register();
         Prefabs.Register();
         Scenes.Register();
         UnityHost.LoadScene("MainMenu");

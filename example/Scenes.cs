@@ -35,9 +35,18 @@ public static partial class Scenes
         new GameObject("EventSystem").AddComponent<EventSystem>();
     }
 
+    /// <summary>The music, which keeps playing from scene to scene while it is the same.</summary>
+    static void Music(string path)
+    {
+        GameObject music = new GameObject("MusicPlayer");
+        music.AddComponent<MusicSingleton>();
+        music.GetComponent<FMODUnity.StudioEventEmitter>().Event = path;
+    }
+
     static void MainMenu()
     {
         EventSystem();
+        Music("event:/Music/Menu");
         Transform canvas = Ui.Canvas("Canvas").transform;
         MainMenuEvents menu = canvas.gameObject.AddComponent<MainMenuEvents>();
 
@@ -66,6 +75,7 @@ public static partial class Scenes
     static void Options()
     {
         EventSystem();
+        Music("event:/Music/Menu");
         OptionsEvents options = new GameObject("OptionsEvents").AddComponent<OptionsEvents>();
         options.optionsSnapshot = new GameObject("OptionsSnapshot").AddComponent<FMODUnity.StudioEventEmitter>();
         options.optionsSnapshot.Event = "snapshot:/Options";
@@ -114,6 +124,7 @@ public static partial class Scenes
     static void Credits()
     {
         EventSystem();
+        Music("event:/Music/Menu");
         Transform canvas = Ui.Canvas("CreditsCanvas").transform;
         CreditsEvents credits = canvas.gameObject.AddComponent<CreditsEvents>();
         Ui.Text(canvas, "CreditsText", "CREDITS");
@@ -127,6 +138,7 @@ public static partial class Scenes
     static void Overworld()
     {
         EventSystem();
+        Music("event:/Music/Menu");
         Transform canvas = Ui.Canvas("OverworldCanvas").transform;
         foreach (SavedGame.Planet planet in Game.Instance.gameData.planets)
         {

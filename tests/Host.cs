@@ -28,6 +28,7 @@ public abstract class Host : IDisposable
         FMODUnity.RuntimeManager.Reset();
         Application.persistentDataPath = saveDir;
         typeof(Game).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        Controls.Register();
         Prefabs.Register();
         Scenes.Register();
         Debug.logMessageReceived += Log;
