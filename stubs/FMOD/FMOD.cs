@@ -4,24 +4,15 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-namespace FMOD
-{
-    public enum RESULT
-    {
-        OK
-    }
-}
-
 namespace FMOD.Studio
 {
     public class Bus
     {
         public float volume = 1f;
 
-        public FMOD.RESULT setVolume(float v)
+        public void setVolume(float v)
         {
             volume = v;
-            return FMOD.RESULT.OK;
         }
     }
 
@@ -29,10 +20,9 @@ namespace FMOD.Studio
     {
         public float volume = 1f;
 
-        public FMOD.RESULT setVolume(float v)
+        public void setVolume(float v)
         {
             volume = v;
-            return FMOD.RESULT.OK;
         }
     }
 }

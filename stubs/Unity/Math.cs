@@ -12,7 +12,6 @@ namespace UnityEngine
         public Vector2(float x, float y) { this.x = x; this.y = y; }
 
         public static Vector2 zero { get { return new Vector2(0f, 0f); } }
-        public static Vector2 one { get { return new Vector2(1f, 1f); } }
 
         public float sqrMagnitude { get { return x * x + y * y; } }
         public float magnitude { get { return (float)Math.Sqrt(sqrMagnitude); } }
@@ -48,7 +47,6 @@ namespace UnityEngine
         public static Vector3 up { get { return new Vector3(0f, 1f, 0f); } }
         public static Vector3 down { get { return new Vector3(0f, -1f, 0f); } }
         public static Vector3 right { get { return new Vector3(1f, 0f, 0f); } }
-        public static Vector3 left { get { return new Vector3(-1f, 0f, 0f); } }
         public static Vector3 forward { get { return new Vector3(0f, 0f, 1f); } }
         public static Vector3 back { get { return new Vector3(0f, 0f, -1f); } }
 
@@ -78,29 +76,14 @@ namespace UnityEngine
             return new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
         }
         public static float Distance(Vector3 a, Vector3 b) { return (a - b).magnitude; }
-        public static Vector3 Lerp(Vector3 a, Vector3 b, float t) { return LerpUnclamped(a, b, Mathf.Clamp01(t)); }
-        public static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t) { return a + (b - a) * t; }
+        public static Vector3 Lerp(Vector3 a, Vector3 b, float t) { return a + (b - a) * Mathf.Clamp01(t); }
         public static Vector3 Min(Vector3 a, Vector3 b) { return new Vector3(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z)); }
         public static Vector3 Max(Vector3 a, Vector3 b) { return new Vector3(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z)); }
         public static Vector3 Scale(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
-        public static Vector3 ClampMagnitude(Vector3 v, float max) { return v.sqrMagnitude > max * max ? v.normalized * max : v; }
-        public static Vector3 MoveTowards(Vector3 a, Vector3 b, float maxDelta)
-        {
-            Vector3 d = b - a;
-            float m = d.magnitude;
-            return (m <= maxDelta || m == 0f) ? b : a + d / m * maxDelta;
-        }
-        public static Vector3 ProjectOnPlane(Vector3 v, Vector3 n) { n = n.normalized; return v - n * Dot(v, n); }
 
         public override bool Equals(object o) { return o is Vector3 && this == (Vector3)o; }
         public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2); }
         public override string ToString() { return string.Format("({0:F2}, {1:F2}, {2:F2})", x, y, z); }
-    }
-
-    public struct Vector4
-    {
-        public float x, y, z, w;
-        public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
     }
 
     public struct Quaternion
@@ -231,14 +214,6 @@ namespace UnityEngine
             return new Quaternion(q.x / n, q.y / n, q.z / n, q.w / n);
         }
 
-        public static Quaternion Lerp(Quaternion a, Quaternion b, float t) { return Slerp(a, b, t); }
-
-        public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegrees)
-        {
-            float angle = Angle(from, to);
-            return angle <= maxDegrees || angle == 0f ? to : Slerp(from, to, maxDegrees / angle);
-        }
-
         public static float Angle(Quaternion a, Quaternion b)
         {
             float d = Math.Min(Math.Abs(Dot(a, b)), 1f);
@@ -261,38 +236,16 @@ namespace UnityEngine
         public Color(float r, float g, float b) : this(r, g, b, 1f) { }
 
         public static Color white { get { return new Color(1f, 1f, 1f); } }
-        public static Color black { get { return new Color(0f, 0f, 0f); } }
         public static Color red { get { return new Color(1f, 0f, 0f); } }
         public static Color green { get { return new Color(0f, 1f, 0f); } }
         public static Color blue { get { return new Color(0f, 0f, 1f); } }
         public static Color yellow { get { return new Color(1f, 0.92f, 0.016f); } }
         public static Color magenta { get { return new Color(1f, 0f, 1f); } }
-        public static Color clear { get { return new Color(0f, 0f, 0f, 0f); } }
-
-        public static Color Lerp(Color x, Color y, float t)
-        {
-            t = Mathf.Clamp01(t);
-            return new Color(x.r + (y.r - x.r) * t, x.g + (y.g - x.g) * t, x.b + (y.b - x.b) * t, x.a + (y.a - x.a) * t);
-        }
-
-        public static Color operator *(Color c, float d) { return new Color(c.r * d, c.g * d, c.b * d, c.a * d); }
         public static bool operator ==(Color x, Color y) { return x.r == y.r && x.g == y.g && x.b == y.b && x.a == y.a; }
         public static bool operator !=(Color x, Color y) { return !(x == y); }
         public override bool Equals(object o) { return o is Color && this == (Color)o; }
         public override int GetHashCode() { return r.GetHashCode() ^ g.GetHashCode() ^ b.GetHashCode() ^ a.GetHashCode(); }
         public override string ToString() { return string.Format("RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a); }
-    }
-
-    public struct Rect
-    {
-        public float x, y, width, height;
-        public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
-        public bool Contains(Vector2 p) { return p.x >= x && p.x < x + width && p.y >= y && p.y < y + height; }
-    }
-
-    public struct Matrix4x4
-    {
-        public static Matrix4x4 identity { get { return new Matrix4x4(); } }
     }
 
     public static class Mathf
@@ -301,7 +254,6 @@ namespace UnityEngine
         public const float Deg2Rad = PI / 180f;
         public const float Rad2Deg = 180f / PI;
         public const float Epsilon = 1.401298E-45f;
-        public const float Infinity = float.PositiveInfinity;
 
         public static float Abs(float f) { return Math.Abs(f); }
         public static int Abs(int i) { return Math.Abs(i); }
@@ -313,7 +265,6 @@ namespace UnityEngine
         public static int Clamp(int v, int min, int max) { return v < min ? min : (v > max ? max : v); }
         public static float Clamp01(float v) { return Clamp(v, 0f, 1f); }
         public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
-        public static float InverseLerp(float a, float b, float v) { return a != b ? Clamp01((v - a) / (b - a)) : 0f; }
         public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
         public static float Pow(float f, float p) { return (float)Math.Pow(f, p); }
         public static float Sin(float f) { return (float)Math.Sin(f); }
@@ -321,14 +272,9 @@ namespace UnityEngine
         public static float Tan(float f) { return (float)Math.Tan(f); }
         public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
         public static float Floor(float f) { return (float)Math.Floor(f); }
-        public static float Ceil(float f) { return (float)Math.Ceiling(f); }
-        public static float Round(float f) { return (float)Math.Round(f, MidpointRounding.ToEven); }
         public static int FloorToInt(float f) { return (int)Math.Floor(f); }
-        public static int CeilToInt(float f) { return (int)Math.Ceiling(f); }
         public static int RoundToInt(float f) { return (int)Math.Round(f, MidpointRounding.ToEven); }
-        public static float Sign(float f) { return f >= 0f ? 1f : -1f; }
         public static float Repeat(float t, float length) { return Clamp(t - Floor(t / length) * length, 0f, length); }
-        public static float MoveTowards(float a, float b, float maxDelta) { return Abs(b - a) <= maxDelta ? b : a + Sign(b - a) * maxDelta; }
 
         public static bool Approximately(float a, float b)
         {
@@ -375,25 +321,5 @@ namespace UnityEngine
 
         /// <summary>Min included, max excluded; min when the range is empty.</summary>
         public static int Range(int min, int max) { return max <= min ? min : rng.Next(min, max); }
-
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                float a = Range(0f, Mathf.PI * 2f);
-                float r = Mathf.Sqrt(value);
-                return new Vector2(Mathf.Cos(a) * r, Mathf.Sin(a) * r);
-            }
-        }
-
-        public static Vector3 insideUnitSphere
-        {
-            get
-            {
-                Vector3 v;
-                do { v = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f)); } while (v.sqrMagnitude > 1f);
-                return v;
-            }
-        }
     }
 }

@@ -36,8 +36,6 @@ namespace UnityEngine
             set { objectName = value; }
         }
 
-        public int GetInstanceID() { return instanceId; }
-
         static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.destroyed; }
 
         public static implicit operator bool(Object o) { return !IsNull(o); }
@@ -149,8 +147,6 @@ namespace UnityEngine
                 return activeSelfState && (p == null || p.gameObject.activeInHierarchy);
             }
         }
-
-        public bool isAsset { get { return asset; } }
 
         public void SetActive(bool value)
         {
@@ -278,17 +274,6 @@ namespace UnityEngine
             }
             return null;
         }
-
-        public static GameObject FindWithTag(string tag)
-        {
-            foreach (Component c in Engine.LiveComponents())
-            {
-                if (c is Transform && c.gameObject.tag == tag && c.gameObject.activeInHierarchy) return c.gameObject;
-            }
-            return null;
-        }
-
-        public static GameObject FindGameObjectWithTag(string tag) { return FindWithTag(tag); }
     }
 
     public class Component : Object
@@ -349,14 +334,13 @@ namespace UnityEngine
             }
         }
 
-        public bool isActiveAndEnabled { get { return enabledField && go.activeInHierarchy; } }
-
         internal override bool IsEnabled { get { return enabledField; } }
     }
 
+
+
     public class MonoBehaviour : Behaviour
     {
-        public static void print(object message) { Debug.Log(message); }
     }
 
     public class ScriptableObject : Object

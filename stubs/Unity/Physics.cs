@@ -7,20 +7,11 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum ForceMode
-    {
-        Force,
-        Acceleration,
-        Impulse,
-        VelocityChange
-    }
-
     public class Rigidbody : Component
     {
         public float mass = 1f;
         public float drag;
         public bool isKinematic;
-        public bool useGravity;
         public bool detectCollisions = true;
         public Vector3 velocity;
         Vector3 force;
@@ -39,20 +30,7 @@ namespace UnityEngine
             set { transform.rotation = value; }
         }
 
-        public void AddForce(Vector3 f) { AddForce(f, ForceMode.Force); }
-
-        public void AddForce(Vector3 f, ForceMode mode)
-        {
-            switch (mode)
-            {
-                case ForceMode.Force: force += f / mass; break;
-                case ForceMode.Acceleration: force += f; break;
-                case ForceMode.Impulse: velocity += f / mass; break;
-                case ForceMode.VelocityChange: velocity += f; break;
-            }
-        }
-
-        public void MovePosition(Vector3 p) { transform.position = p; }
+        public void AddForce(Vector3 f) { force += f / mass; }
 
         public void MoveRotation(Quaternion r)
         {
@@ -73,7 +51,6 @@ namespace UnityEngine
                 return;
             }
             velocity += force * dt;
-            if (useGravity) velocity += new Vector3(0f, -9.81f, 0f) * dt;
             velocity *= 1f / (1f + drag * dt);
             force = Vector3.zero;
             transform.position += velocity * dt;
@@ -119,8 +96,6 @@ namespace UnityEngine
             enter = ndot / vdot;
             return enter > 0f;
         }
-
-        public float GetDistanceToPoint(Vector3 p) { return Vector3.Dot(normal, p) + distance; }
     }
 
     public struct RaycastHit
@@ -133,8 +108,6 @@ namespace UnityEngine
 
     public class Collider : Behaviour
     {
-        public bool isTrigger;
-
         /// <summary>The distance along the ray to this collider, or a negative number.</summary>
         internal virtual float Intersect(Ray ray) { return -1f; }
 
@@ -153,14 +126,6 @@ namespace UnityEngine
         {
             get { Vector3 s = transform.lossyScale; return Mathf.Max(Mathf.Abs(s.x), Mathf.Max(Mathf.Abs(s.y), Mathf.Abs(s.z))); }
         }
-    }
-
-    public class SphereCollider : Collider
-    {
-        public Vector3 center;
-        public float radius = 0.5f;
-
-        internal override float Intersect(Ray ray) { return Sphere(ray, transform.TransformPoint(center), radius * MaxScale); }
     }
 
     public class CapsuleCollider : Collider
@@ -217,23 +182,9 @@ namespace UnityEngine
         }
     }
 
-    public class MeshCollider : Collider
-    {
-        public bool convex;
-    }
-
-    public struct LayerMask
-    {
-        public int value;
-
-        public static implicit operator int(LayerMask m) { return m.value; }
-        public static implicit operator LayerMask(int v) { return new LayerMask { value = v }; }
-    }
-
     public static class Physics
     {
         public const int DefaultRaycastLayers = -5;
-        public const int AllLayers = -1;
 
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
         {
@@ -276,11 +227,9 @@ namespace UnityEngine
         public Shader replacementShader;
         public string replacementTag;
         public float fieldOfView = 60f;
-        public float nearClipPlane = 0.3f;
         public float farClipPlane = 1000f;
         public bool orthographic;
         public float orthographicSize = 5f;
-        public Color backgroundColor;
         internal readonly RenderTexture sourceTexture = new RenderTexture(Screen.width, Screen.height, 24);
 
         public static Camera main
@@ -308,8 +257,6 @@ namespace UnityEngine
         }
 
         public float aspect { get { return (float)Screen.width / Screen.height; } }
-        public int pixelWidth { get { return Screen.width; } }
-        public int pixelHeight { get { return Screen.height; } }
 
         public Ray ScreenPointToRay(Vector3 p)
         {
@@ -335,12 +282,6 @@ namespace UnityEngine
             float tan = Mathf.Tan(fieldOfView * Mathf.Deg2Rad / 2f);
             float z = local.z == 0f ? 1e-5f : local.z;
             return new Vector3((local.x / (z * tan * aspect) + 1f) / 2f * Screen.width, (local.y / (z * tan) + 1f) / 2f * Screen.height, local.z);
-        }
-
-        public Vector3 WorldToViewportPoint(Vector3 world)
-        {
-            Vector3 s = WorldToScreenPoint(world);
-            return new Vector3(s.x / Screen.width, s.y / Screen.height, s.z);
         }
     }
 }

@@ -18,7 +18,6 @@ namespace UnityEngine
         public static float timeScale { get; set; } = 1f;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static int frameCount { get; internal set; }
-        public static float realtimeSinceStartup { get { return unscaledTime; } }
     }
 
     public enum LogType
@@ -42,18 +41,11 @@ namespace UnityEngine
         }
 
         public static void Log(object message) { Write(LogType.Log, message); }
-        public static void Log(object message, Object context) { Write(LogType.Log, message); }
         public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args)); }
         public static void LogWarning(object message) { Write(LogType.Warning, message); }
-        public static void LogWarning(object message, Object context) { Write(LogType.Warning, message); }
         public static void LogWarningFormat(string format, params object[] args) { Write(LogType.Warning, string.Format(format, args)); }
         public static void LogError(object message) { Write(LogType.Error, message); }
-        public static void LogError(object message, Object context) { Write(LogType.Error, message); }
-        public static void LogErrorFormat(string format, params object[] args) { Write(LogType.Error, string.Format(format, args)); }
         public static void LogException(Exception e) { Write(LogType.Exception, e.ToString()); }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
     }
 
     public static class Application
@@ -142,7 +134,6 @@ namespace UnityEngine
         public static Display[] displays { get; } = { new Display() };
         public int systemWidth { get { return Screen.width; } }
         public int systemHeight { get { return Screen.height; } }
-        public void Activate() { }
     }
 
     public enum CursorLockMode
@@ -155,18 +146,13 @@ namespace UnityEngine
     public static class Cursor
     {
         public static CursorLockMode lockState { get; set; }
-        public static bool visible { get; set; } = true;
     }
 
     public enum KeyCode
     {
-        None,
-        Alpha0, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        Space, Return, Escape, Tab, Backspace, LeftShift, RightShift, LeftControl, RightControl,
-        UpArrow, DownArrow, LeftArrow, RightArrow,
-        F1, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
-        Mouse0, Mouse1, Mouse2
+        Alpha1,
+        Alpha2,
+        Alpha3
     }
 
     /// <summary>Keys, buttons and the mouse as the host sets them for a frame.</summary>
@@ -185,15 +171,9 @@ namespace UnityEngine
             up.Clear();
         }
 
-        public static bool GetKey(KeyCode key) { return held.Contains(key.ToString()); }
         public static bool GetKeyDown(KeyCode key) { return down.Contains(key.ToString()); }
-        public static bool GetKeyUp(KeyCode key) { return up.Contains(key.ToString()); }
-        public static bool GetButton(string name) { return held.Contains(name); }
         public static bool GetButtonDown(string name) { return down.Contains(name); }
-        public static bool GetButtonUp(string name) { return up.Contains(name); }
         public static bool GetMouseButton(int button) { return held.Contains("Mouse" + button); }
-        public static bool GetMouseButtonDown(int button) { return down.Contains("Mouse" + button); }
-        public static bool GetMouseButtonUp(int button) { return up.Contains("Mouse" + button); }
     }
 
     /// <summary>Kept in a file under persistentDataPath, written on Save.</summary>
@@ -225,10 +205,6 @@ namespace UnityEngine
             }
         }
 
-        public static bool HasKey(string key) { return Values.ContainsKey(key); }
-        public static void DeleteKey(string key) { Values.Remove(key); }
-        public static void DeleteAll() { Values.Clear(); }
-
         public static float GetFloat(string key, float defaultValue = 0f)
         {
             string v;
@@ -243,15 +219,7 @@ namespace UnityEngine
             return Values.TryGetValue(key, out v) && int.TryParse(v, NumberStyles.Integer, CultureInfo.InvariantCulture, out i) ? i : defaultValue;
         }
 
-        public static string GetString(string key, string defaultValue = "")
-        {
-            string v;
-            return Values.TryGetValue(key, out v) ? v : defaultValue;
-        }
-
         public static void SetFloat(string key, float value) { Values[key] = value.ToString("R", CultureInfo.InvariantCulture); }
-        public static void SetInt(string key, int value) { Values[key] = value.ToString(CultureInfo.InvariantCulture); }
-        public static void SetString(string key, string value) { Values[key] = value; }
 
         public static void Save()
         {
@@ -313,14 +281,11 @@ namespace UnityEngine
         public static int GetQualityLevel() { return level; }
 
         public static void SetQualityLevel(int index) { level = Mathf.Clamp(index, 0, names.Length - 1); }
-
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges) { SetQualityLevel(index); }
     }
 
     public static class RenderSettings
     {
         public static Color ambientLight { get; set; }
-        public static Color fogColor { get; set; }
     }
 }
 

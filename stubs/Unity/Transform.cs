@@ -5,12 +5,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum Space
-    {
-        World,
-        Self
-    }
-
     public class Transform : Component, IEnumerable
     {
         Vector3 localPositionField;
@@ -34,12 +28,6 @@ namespace UnityEngine
         public Quaternion localRotation { get { return localRotationField; } set { localRotationField = value; } }
         public Vector3 localScale { get { return localScaleField; } set { localScaleField = value; } }
 
-        public Vector3 localEulerAngles
-        {
-            get { return localRotationField.eulerAngles; }
-            set { localRotationField = Quaternion.Euler(value); }
-        }
-
         public Transform parent
         {
             get { return parentField; }
@@ -47,23 +35,6 @@ namespace UnityEngine
         }
 
         public Transform root { get { return parentField == null ? this : parentField.root; } }
-        public int childCount { get { return children.Count; } }
-        public Transform GetChild(int index) { return children[index]; }
-        public int GetSiblingIndex() { return parentField == null ? 0 : parentField.children.IndexOf(this); }
-
-        public void SetAsLastSibling()
-        {
-            if (parentField == null) return;
-            parentField.children.Remove(this);
-            parentField.children.Add(this);
-        }
-
-        public void SetAsFirstSibling()
-        {
-            if (parentField == null) return;
-            parentField.children.Remove(this);
-            parentField.children.Insert(0, this);
-        }
 
         public void SetParent(Transform p) { SetParent(p, true); }
 
@@ -107,12 +78,6 @@ namespace UnityEngine
         {
             get { return parentField == null ? localRotationField : parentField.rotation * localRotationField; }
             set { localRotationField = parentField == null ? value : Quaternion.Inverse(parentField.rotation) * value; }
-        }
-
-        public Vector3 eulerAngles
-        {
-            get { return rotation.eulerAngles; }
-            set { rotation = Quaternion.Euler(value); }
         }
 
         public Vector3 lossyScale
@@ -159,49 +124,20 @@ namespace UnityEngine
         public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
         public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
 
-        public void Rotate(Vector3 eulers) { Rotate(eulers, Space.Self); }
-
-        public void Rotate(Vector3 eulers, Space relativeTo)
+        public void Rotate(Vector3 eulers)
         {
-            Quaternion q = Quaternion.Euler(eulers);
-            if (relativeTo == Space.Self) localRotationField = localRotationField * q;
-            else rotation = q * rotation;
+            localRotationField = localRotationField * Quaternion.Euler(eulers);
         }
 
-        public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z), Space.Self); }
-
-        public void Rotate(Vector3 axis, float angle) { Rotate(axis, angle, Space.Self); }
-
-        public void Rotate(Vector3 axis, float angle, Space relativeTo)
+        public void Rotate(Vector3 axis, float angle)
         {
-            Quaternion q = Quaternion.AngleAxis(angle, axis);
-            if (relativeTo == Space.Self) localRotationField = localRotationField * q;
-            else rotation = q * rotation;
+            localRotationField = localRotationField * Quaternion.AngleAxis(angle, axis);
         }
 
-        public void Translate(Vector3 translation) { Translate(translation, Space.Self); }
-
-        public void Translate(Vector3 translation, Space relativeTo)
+        public void Translate(Vector3 translation)
         {
-            position += relativeTo == Space.Self ? TransformDirection(translation) : translation;
+            position += TransformDirection(translation);
         }
-
-        public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z), Space.Self); }
-
-        public void Translate(Vector3 translation, Transform relativeTo)
-        {
-            position += relativeTo ? relativeTo.TransformDirection(translation) : translation;
-        }
-
-        public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
-
-        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
-        {
-            Vector3 d = worldPosition - position;
-            if (d.sqrMagnitude > 0f) rotation = Quaternion.LookRotation(d, worldUp);
-        }
-
-        public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
 
         /// <summary>A child by name, or by a path of names ("a/b").</summary>
         public Transform Find(string path)
@@ -220,20 +156,6 @@ namespace UnityEngine
             return t;
         }
 
-        public bool IsChildOf(Transform p)
-        {
-            for (Transform t = this; t != null; t = t.parentField)
-            {
-                if (t == p) return true;
-            }
-            return false;
-        }
-
-        public void DetachChildren()
-        {
-            foreach (Transform child in children.ToArray()) child.SetParent(null, true);
-        }
-
         public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
     }
 
@@ -241,10 +163,5 @@ namespace UnityEngine
     {
         public Vector2 anchoredPosition;
         public Vector2 sizeDelta;
-        public Vector2 anchorMin;
-        public Vector2 anchorMax;
-        public Vector2 pivot;
-
-        public Rect rect { get { return new Rect(-sizeDelta.x * pivot.x, -sizeDelta.y * pivot.y, sizeDelta.x, sizeDelta.y); } }
     }
 }

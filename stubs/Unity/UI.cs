@@ -18,8 +18,6 @@ namespace UnityEngine.Events
         List<UnityAction> listeners = new List<UnityAction>();
 
         public void AddListener(UnityAction call) { listeners.Add(call); }
-        public void RemoveListener(UnityAction call) { listeners.Remove(call); }
-        public void RemoveAllListeners() { listeners.Clear(); }
 
         public void Invoke()
         {
@@ -33,8 +31,6 @@ namespace UnityEngine.Events
         List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
 
         public void AddListener(UnityAction<T0> call) { listeners.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { listeners.Remove(call); }
-        public void RemoveAllListeners() { listeners.Clear(); }
 
         public void Invoke(T0 arg0)
         {
@@ -50,7 +46,6 @@ namespace UnityEngine.EventSystems
         public static EventSystem current { get; set; }
 
         public GameObject currentSelectedGameObject { get; private set; }
-        public GameObject firstSelectedGameObject;
 
         void OnEnable()
         {
@@ -83,18 +78,11 @@ namespace UnityEngine.UI
     public class Text : Graphic
     {
         public string text = "";
-        public int fontSize = 14;
     }
 
     public class Image : Graphic
     {
         public Sprite sprite;
-        public float fillAmount = 1f;
-    }
-
-    public class RawImage : Graphic
-    {
-        public Texture texture;
     }
 
     public class Selectable : Behaviour
@@ -102,11 +90,6 @@ namespace UnityEngine.UI
         public bool interactable = true;
 
         public bool IsInteractable() { return interactable && enabled; }
-
-        public void Select()
-        {
-            if (EventSystem.current) EventSystem.current.SetSelectedGameObject(gameObject);
-        }
     }
 
     public class Button : Selectable
@@ -129,29 +112,24 @@ namespace UnityEngine.UI
         public class SliderEvent : UnityEvent<float> { }
 
         public SliderEvent onValueChanged = new SliderEvent();
-        public bool wholeNumbers;
         float min;
         float max = 1f;
         float current;
 
-        public float minValue { get { return min; } set { min = value; Set(current, true); } }
-        public float maxValue { get { return max; } set { max = value; Set(current, true); } }
+        public float minValue { get { return min; } set { min = value; this.value = current; } }
+        public float maxValue { get { return max; } set { max = value; this.value = current; } }
 
+        /// <summary>Kept between minValue and maxValue; a change raises onValueChanged.</summary>
         public float value
         {
             get { return current; }
-            set { Set(value, true); }
-        }
-
-        public void SetValueWithoutNotify(float v) { Set(v, false); }
-
-        void Set(float v, bool notify)
-        {
-            v = Mathf.Clamp(v, min, max);
-            if (wholeNumbers) v = Mathf.Round(v);
-            if (v == current) return;
-            current = v;
-            if (notify) onValueChanged.Invoke(v);
+            set
+            {
+                float v = Mathf.Clamp(value, min, max);
+                if (v == current) return;
+                current = v;
+                onValueChanged.Invoke(v);
+            }
         }
     }
 
@@ -167,8 +145,6 @@ namespace UnityEngine.UI
                 if (t != on && t.isOn) t.isOn = false;
             }
         }
-
-        public bool AnyTogglesOn() { return toggles.Exists(t => t.isOn); }
     }
 
     public class Toggle : Selectable
@@ -218,7 +194,6 @@ namespace UnityEngine.UI
         public class OptionData
         {
             public string text;
-            public Sprite image;
 
             public OptionData() { }
             public OptionData(string text) { this.text = text; }
@@ -248,33 +223,5 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(v);
             }
         }
-
-        public void ClearOptions() { optionList.Clear(); }
-        public void AddOptions(List<OptionData> add) { optionList.AddRange(add); }
-        public void AddOptions(List<string> add) { foreach (string s in add) optionList.Add(new OptionData(s)); }
-        public void RefreshShownValue() { }
-    }
-
-    public class CanvasScaler : Behaviour
-    {
-        public float scaleFactor = 1f;
-    }
-
-    public class ScrollRect : Behaviour
-    {
-        public Vector2 normalizedPosition;
-        public float verticalNormalizedPosition;
-    }
-
-    public class LayoutGroup : Behaviour
-    {
-    }
-
-    public class HorizontalLayoutGroup : LayoutGroup
-    {
-    }
-
-    public class VerticalLayoutGroup : LayoutGroup
-    {
     }
 }

@@ -74,13 +74,6 @@ namespace UnityEngine
         /// <summary>One frame of dt seconds.</summary>
         public static void Step(float dt = 1f / 60f) { Engine.Step(dt); }
 
-        /// <summary>Frames at 60 per second for the given seconds of game time.</summary>
-        public static void Run(float seconds)
-        {
-            int frames = Mathf.Max(1, Mathf.RoundToInt(seconds * 60f));
-            for (int i = 0; i < frames; i++) Step(1f / 60f);
-        }
-
         /// <summary>A key, mouse button ("Mouse0") or input button pressed for the next frame.</summary>
         public static void Press(string name)
         {
