@@ -102,14 +102,7 @@ public static partial class Prefabs
             Child(go, "Model").AddComponent<MeshRenderer>();
             Unit unit = go.AddComponent<Unit>();
             unit.radius = 0.6f;
-            go.AddComponent<Rigidbody>().drag = 8f;
-            go.AddComponent<CapsuleCollider>().radius = 0.6f;
-
-            HexGridAgent agent = go.AddComponent<HexGridAgent>();
-            agent.radius = 0.6f;
-            agent.speed = 32f;
-            agent.stoppingDistance = 0.5f;
-            agent.breakingDistance = 1.5f;
+            AddMover(go, 0.6f, 32f, 0.5f);
 
             Health h = go.AddComponent<Health>();
             h.startingHealth = health;
@@ -119,15 +112,7 @@ public static partial class Prefabs
             Animator animator = go.AddComponent<Animator>();
             animator.stateTags = new Dictionary<string, string> { { "Attack", "busy" } };
 
-            Combat combat = go.AddComponent<Combat>();
-            combat.AttackRange = 1.5f;
-            combat.AttackPeriod = 1.5f;
-            combat.retargetPeriod = 0.5f;
-            combat.AttackDmg = 2;
-            combat.acquireRange = 8f;
-            combat.loseRange = 12f;
-            combat.requireTag = "Player";
-            combat.muzzles = new GameObject[0];
+            AddCombat(go, 1.5f, 1.5f, 0.5f, 2, 8f, 12f, "Player");
 
             go.AddComponent<EnemyController>();
             go.AddComponent<UnitSounds>().soundSetName = sounds;

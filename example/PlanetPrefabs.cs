@@ -95,15 +95,7 @@ public static partial class Prefabs
             GameObject head = Child(go, "Head");
             head.AddComponent<MeshRenderer>();
             go.AddComponent<Turret>().turret = head;
-            Combat combat = go.AddComponent<Combat>();
-            combat.AttackRange = 8f;
-            combat.AttackPeriod = 1f;
-            combat.retargetPeriod = 0.3f;
-            combat.AttackDmg = 3;
-            combat.acquireRange = 10f;
-            combat.loseRange = 12f;
-            combat.requireTag = "Enemy";
-            combat.autoLockTargets = false;
+            Combat combat = AddCombat(go, 8f, 1f, 0.3f, 3, 10f, 12f, "Enemy");
             combat.muzzles = new[] { Child(head, "Muzzle") };
             combat.shootFX = Line("FX/TurretShot");
             go.AddComponent<EngineerTurret>();
@@ -125,6 +117,35 @@ public static partial class Prefabs
 
         Placeholder("Buildings/TurretPlaceholder", turret);
         Placeholder("Buildings/HarvesterPlaceholder", harvester);
+    }
+
+    /// <summary>A body that its HexGridAgent drives over the ground, slowed by drag.</summary>
+    static void AddMover(GameObject go, float radius, float speed, float stoppingDistance)
+    {
+        go.AddComponent<Rigidbody>().drag = 8f;
+        CapsuleCollider collider = go.AddComponent<CapsuleCollider>();
+        collider.radius = radius;
+        collider.center = new Vector3(0f, 1f, 0f);
+
+        HexGridAgent agent = go.AddComponent<HexGridAgent>();
+        agent.radius = radius;
+        agent.speed = speed;
+        agent.stoppingDistance = stoppingDistance;
+        agent.breakingDistance = 1.5f;
+    }
+
+    static Combat AddCombat(GameObject go, float range, float period, float retarget, int damage, float acquire, float lose, string targetTag)
+    {
+        Combat combat = go.AddComponent<Combat>();
+        combat.AttackRange = range;
+        combat.AttackPeriod = period;
+        combat.retargetPeriod = retarget;
+        combat.AttackDmg = damage;
+        combat.acquireRange = acquire;
+        combat.loseRange = lose;
+        combat.requireTag = targetTag;
+        combat.muzzles = new GameObject[0];
+        return combat;
     }
 
     static void Building(GameObject go, int health, string sounds, GameObject workBar)
@@ -243,15 +264,7 @@ public static partial class Prefabs
             unit.selectionIndicatorPrefab = Blank("FX/SelectionRing");
             unit.targetIndicatorPrefab = Blank("FX/TargetRing");
 
-            go.AddComponent<Rigidbody>().drag = 8f;
-            CapsuleCollider collider = go.AddComponent<CapsuleCollider>();
-            collider.center = new Vector3(0f, 1f, 0f);
-
-            HexGridAgent agent = go.AddComponent<HexGridAgent>();
-            agent.radius = 0.5f;
-            agent.speed = 40f;
-            agent.stoppingDistance = 0.3f;
-            agent.breakingDistance = 1.5f;
+            AddMover(go, 0.5f, 40f, 0.3f);
 
             Health health = go.AddComponent<Health>();
             health.startingHealth = 20;
@@ -268,16 +281,7 @@ public static partial class Prefabs
             };
             animator.stateTags = new Dictionary<string, string> { { "Attack", "busy" } };
 
-            Combat combat = go.AddComponent<Combat>();
-            combat.AttackRange = 6f;
-            combat.AttackPeriod = 1f;
-            combat.retargetPeriod = 0.5f;
-            combat.AttackDmg = 2;
-            combat.acquireRange = 8f;
-            combat.loseRange = 10f;
-            combat.requireTag = "Enemy";
-            combat.muzzles = new GameObject[0];
-            combat.shootFX = Line("FX/Shot");
+            AddCombat(go, 6f, 1f, 0.5f, 2, 8f, 10f, "Enemy").shootFX = Line("FX/Shot");
 
             foreach (Health.HealType type in new[] { global::Health.HealType.Heal, global::Health.HealType.Repair })
             {

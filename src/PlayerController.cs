@@ -216,6 +216,7 @@ public class PlayerController : MonoBehaviour
 
     private void MoveOrder(Vector3 ground)
     {
+        Debug.LogFormat("Move to {0}", ground);
         foreach (AgentController agent in SelectedAgents())
         {
             if (!agent.DisallowMoveOrder)
@@ -228,6 +229,7 @@ public class PlayerController : MonoBehaviour
 
     private void FollowOrder(Unit target)
     {
+        Debug.LogFormat("Go to {0}", target.name);
         foreach (AgentController agent in SelectedAgents())
         {
             if (!agent.DisallowMoveOrder)

@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// A bar over a unit, such as its health or work, filled to Value from 0 to 1. It sits
-/// UnitRadius plus UnitRadiusOffset above the unit's position.
+/// A bar over a unit, such as its health or work, filled to Value from 0 to 1. UnitRadius and
+/// UnitRadiusOffset are how far above the unit it is drawn.
 /// </summary>
 public class UnitGauge : MonoBehaviour
 {
