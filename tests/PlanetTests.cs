@@ -156,6 +156,14 @@ public class PlanetTests : Host
         Input("wait 0.1");
         Assert.True(fog.IsRevealedAtPosition(agent.transform.position));
 
+        // The fog effect takes the biome's colour, and newly seen cells add threat.
+        Assert.Equal(Util.ColorFromUInt32(Game.Instance.currentPlanetBiomeData.fog_color), PlayerController.Instance.Camera.GetComponent<FogOfWar>().colour);
+        float threat = SpawnController.Instance.Threat;
+        int hidden = System.Array.FindIndex(NavGrid.Cells, c => !c.enviroBlock && c.walldistance > 2 && !fog.IsRevealedAtPosition(NavGrid.transform.TransformVector(c.localPosition)));
+        agent.Warp(NavGrid.GetTileCenter(hidden));
+        Input("wait 0.1");
+        Assert.True(SpawnController.Instance.Threat > threat);
+
         // A revealer cut off by walls: only its own cell shows, and the walls stay hidden.
         int index;
         fog.GetIndexAtPoint(agent.transform.position, out index);

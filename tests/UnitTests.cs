@@ -95,10 +95,13 @@ public class UnitTests : CrewHost
         string key = node.type.ToString();
         int before = Game.Instance.gameData.resources[key];
 
-        // One take each second after the first.
+        // One take each second after the first, with a beam from the muzzle to the node.
         Input("wait 2.6");
         Assert.Equal(before + 2 * 2, Game.Instance.gameData.resources[key]);
         Assert.Equal(supply - 4, node.CurrentSupply);
+        Beam beam = Object.FindObjectOfType<Beam>();
+        Assert.Same(node.GetComponent<Unit>(), beam.Target);
+        Assert.Same(agent.Skin.Muzzle, beam.shootMuzzle);
 
         Input("wait " + supply);
         Assert.Equal(0, node.CurrentSupply);
