@@ -18,7 +18,7 @@ public struct FractionalHex
     }
 
     /// <summary>The nearest cell: the component that rounded furthest is rebuilt from the others.</summary>
-    public Hex HexRound()
+    private Hex HexRound()
     {
         int qi = Mathf.RoundToInt(q);
         int ri = Mathf.RoundToInt(r);
@@ -42,7 +42,7 @@ public struct FractionalHex
         return new Hex(qi, ri, si);
     }
 
-    public static FractionalHex HexLerp(FractionalHex a, FractionalHex b, float t)
+    private static FractionalHex HexLerp(FractionalHex a, FractionalHex b, float t)
     {
         return new FractionalHex(a.q * (1f - t) + b.q * t, a.r * (1f - t) + b.r * t, a.s * (1f - t) + b.s * t);
     }

@@ -31,17 +31,17 @@ public struct Hex
         this.s = s;
     }
 
-    public static Hex Add(Hex a, Hex b)
+    private static Hex Add(Hex a, Hex b)
     {
         return new Hex(a.q + b.q, a.r + b.r, a.s + b.s);
     }
 
-    public static Hex Subtract(Hex a, Hex b)
+    private static Hex Subtract(Hex a, Hex b)
     {
         return new Hex(a.q - b.q, a.r - b.r, a.s - b.s);
     }
 
-    public static Hex Scale(Hex a, int k)
+    private static Hex Scale(Hex a, int k)
     {
         return new Hex(a.q * k, a.r * k, a.s * k);
     }
@@ -106,10 +106,5 @@ public struct Hex
         {
             Ring(center, k, results);
         }
-    }
-
-    public override string ToString()
-    {
-        return "(" + q + ", " + r + ", " + s + ")";
     }
 }

@@ -69,9 +69,4 @@ public struct HexCoordinates
 
         return new HexCoordinates(iX, iZ);
     }
-
-    public override string ToString()
-    {
-        return "(" + X + ", " + Y + ", " + Z + ")";
-    }
 }
