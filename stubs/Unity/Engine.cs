@@ -392,7 +392,6 @@ namespace UnityEngine
                 {
                     c.destroyed = true;
                     c.go.destroyed = true;
-                    components.Remove(c);
                     pendingStart.Remove(c);
                 }
                 Transform p = go.transform.parent;
@@ -406,7 +405,6 @@ namespace UnityEngine
                 if (comp.awoken) Send(comp, "OnDestroy");
                 comp.destroyed = true;
                 comp.go.components.Remove(comp);
-                components.Remove(comp);
                 pendingStart.Remove(comp);
             }
             else
@@ -431,6 +429,7 @@ namespace UnityEngine
                 pendingDestroy.RemoveAt(0);
                 DestroyNow(obj);
             }
+            components.RemoveAll(c => c.destroyed);
         }
 
         //////////////////////////////////////////////////////////////////////////
@@ -516,6 +515,7 @@ namespace UnityEngine
                 if (!root.dontDestroyOnLoad) DestroyNow(root);
             }
             pendingDestroy.RemoveAll(o => o == null);
+            components.RemoveAll(c => c.destroyed);
             activeScene = name;
             BeginLoad();
             try
