@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 
 /// <summary>
 /// The Planet scene: the grids, the level generator, the camera and the player's controller. The
@@ -71,7 +72,7 @@ public static partial class Scenes
         player.shipPrefab = Prefabs.Ship;
         player.agentPrefab = Prefabs.Agent;
 
-        ActionBar();
+        ActionBar(player);
 
         // A debug tool, off unless switched on.
         GameObject editorObject = new GameObject("MapEditor");
@@ -83,10 +84,10 @@ public static partial class Scenes
     }
 
     /// <summary>
-    /// The HUD's action bar: a button for each action of the action data, which does it when it
-    /// is enabled, and a button for each mode, which swaps the selected crew to it.
+    /// The HUD's action bar: a button for each action of the action data, and a button for each
+    /// mode, which swaps the selected crew to it.
     /// </summary>
-    static void ActionBar()
+    static void ActionBar(PlayerController player)
     {
         Transform hud = Ui.Canvas("ActionBar").transform;
         Ui.Object(hud, "Minimap").AddComponent<MinimapPanel>().GetComponent<RectTransform>().sizeDelta = new Vector2(200f, 200f);
@@ -104,24 +105,16 @@ public static partial class Scenes
         foreach (AgentController.Mode mode in System.Enum.GetValues(typeof(AgentController.Mode)))
         {
             AgentController.Mode m = mode;
-            Ui.Button(bar, mode.ToString(), () =>
-            {
-                foreach (Unit unit in PlayerController.Instance.Selected)
-                {
-                    AgentController agent = unit.GetComponent<AgentController>();
-                    if (agent) agent.SwapMode(m);
-                }
-            });
+            Ui.Button(bar, mode.ToString(), () => player.SwapSelectedMode(m));
         }
     }
 
     static void AddAction(Transform bar, string name, IActionBarAction action)
     {
-        Ui.Button(bar, name, () =>
-        {
-            if (action.IsEnabled()) action.Do();
-            else Debug.LogFormat("{0} is not available: {1}", name, action.GetDescription());
-        });
+        Button button = Ui.Button(bar, name, null);
+        ActionBarButton actionButton = button.gameObject.AddComponent<ActionBarButton>();
+        actionButton.action = action;
+        button.onClick.AddListener(actionButton.OnClick);
     }
 
     static void SetPrivate(object target, string field, object value)

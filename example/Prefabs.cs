@@ -8,6 +8,7 @@ public static partial class Prefabs
 {
     public static GameObject Chunk;
     public static GameObject ControlMapper;
+    public static GameObject PlanetButton;
 
     public static void Register()
     {
@@ -26,6 +27,16 @@ public static partial class Prefabs
             go.name = "ControlMapper";
             Rewired.UI.ControlMapper.ControlMapper mapper = go.AddComponent<Rewired.UI.ControlMapper.ControlMapper>();
             Ui.Button(go.transform, "CloseControls", () => mapper.Close(true));
+        });
+
+        PlanetButton = UnityHost.Prefab(null, go =>
+        {
+            go.name = "PlanetButton";
+            go.AddComponent<RectTransform>();
+            go.AddComponent<Button>();
+            Ui.Text(go.transform, "Label");
+            Ui.Text(go.transform, "Anomalies");
+            Ui.Text(go.transform, "Warning");
         });
 
         RegisterPlanet();

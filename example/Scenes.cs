@@ -131,30 +131,16 @@ public static partial class Scenes
         Ui.Button(canvas, "Back", credits.OnBack);
     }
 
-    /// <summary>
-    /// The planet map: a button for each unlocked planet, named Planet and its index, that visits
-    /// it, with the planet's anomalies and warnings.
-    /// </summary>
+    /// <summary>The planet map, with its planet button and the debug unlock.</summary>
     static void Overworld()
     {
         EventSystem();
         Music("event:/Music/Menu");
         Transform canvas = Ui.Canvas("OverworldCanvas").transform;
-        foreach (SavedGame.Planet planet in Game.Instance.gameData.planets)
-        {
-            if (planet.locked) continue;
-            SavedGame.Planet p = planet;
-            Button button = Ui.Button(canvas, "Planet" + p.index, () =>
-            {
-                Debug.LogFormat("Visit {0} (tier {1}, {2}, {3})", p.name, p.tier, p.biome, p.layout);
-                Game.Instance.Visit(p);
-            });
-            button.GetComponentInChildren<Text>().text = p.name;
-            Ui.Text(button.transform, "Anomalies", p.GetAnomaliesString());
-            Ui.Text(button.transform, "Warning", p.GetWarningString());
-            Debug.LogFormat("Planet{0}: {1} tier {2} {3} {4}", p.index, p.name, p.tier, p.GetAnomaliesString().Replace("\n", " "), p.GetWarningString());
-        }
-        Ui.Button(canvas, "DebugUnlock", Game.Instance.DebugUnlockAllPlanets);
+        OverworldEvents overworld = canvas.gameObject.AddComponent<OverworldEvents>();
+        overworld.planetList = Ui.Object(canvas, "Planets").transform;
+        overworld.planetButtonPrefab = Prefabs.PlanetButton.GetComponent<Button>();
+        Ui.Button(canvas, "DebugUnlock", overworld.OnDebugUnlock);
     }
 
     static void LevelEnd()

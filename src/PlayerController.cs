@@ -253,6 +253,15 @@ public class PlayerController : MonoBehaviour
         return list;
     }
 
+    /// <summary>Swaps the selected crew to a mode.</summary>
+    public void SwapSelectedMode(AgentController.Mode mode)
+    {
+        foreach (AgentController agent in SelectedAgents())
+        {
+            agent.SwapMode(mode);
+        }
+    }
+
     public void Add(AgentController agent)
     {
         agents.Add(agent);

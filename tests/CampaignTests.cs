@@ -121,12 +121,17 @@ public class CampaignTests : Host
     [Fact]
     public void OverworldListsUnlockedPlanetsAndVisitsOne()
     {
-        UnityHost.LoadScene("Overworld");
         var planets = Game.Instance.gameData.planets;
+        SavedGame.Planet beacon = planets.First(p => !p.locked);
+        beacon.pods = 1;
+        UnityHost.LoadScene("Overworld");
+        Input("wait 0.1");
         Assert.All(planets, p => Assert.Equal(p.locked, GameObject.Find("Planet" + p.index) == null));
+        Assert.Equal(beacon.GetAnomaliesString(), GameObject.Find("Planet" + beacon.index).transform.Find("Anomalies").GetComponent<UnityEngine.UI.Text>().text);
 
-        SavedGame.Planet target = planets.First(p => !p.locked);
-        Input("click Planet" + target.index, "wait 0.1");
+        // The debug unlock shows the opened planets at once.
+        SavedGame.Planet target = planets.First(p => p.locked);
+        Input("click DebugUnlock", "click Planet" + target.index, "wait 0.1");
         Assert.Same(target, Game.Instance.currentPlanet);
         Assert.Equal("Planet", UnityHost.ActiveScene);
     }
