@@ -33,7 +33,7 @@ public static partial class Prefabs
         {
             // Its attack ends in the blast.
             go.GetComponent<Combat>().instantDamage = false;
-            go.GetComponent<Animator>().stateEvents = new Dictionary<string, string> { { "Attack", "Detonate" } };
+            go.GetComponent<Animator>().stateEvents = new Dictionary<string, AnimationEvent[]> { { "Attack", new[] { AnimEvent("Detonate", 0.5f) } } };
             Bomb(go, 6, 3f);
         });
         Creature("Enemies/Worm", 20, "worm", go =>
@@ -42,6 +42,10 @@ public static partial class Prefabs
             worm.emerged = 0.6f;
             worm.submerged = 0.1f;
             worm.submergeHiddenObjects = new[] { go.transform.Find("Model").gameObject };
+            // It travels underground, and comes up to strike.
+            Animator animator = go.GetComponent<Animator>();
+            animator.boolEvents = new Dictionary<string, AnimationEvent[]> { { "Moving", new[] { AnimEvent("OnWormSubmerge", 0f) } } };
+            animator.stateEvents = new Dictionary<string, AnimationEvent[]> { { "Attack", new[] { AnimEvent("OnWormEmerge", 0f) } } };
         });
         Creature("Enemies/Boss", 200, "boss", go =>
         {
@@ -49,7 +53,7 @@ public static partial class Prefabs
             go.GetComponent<Combat>().AttackDmg = 6;
             FinalBoss boss = go.AddComponent<FinalBoss>();
             boss.markerPrefab = Blank("FX/BossMarker");
-            go.GetComponent<Animator>().stateEvents = new Dictionary<string, string> { { "Escape", "OnEscapeComplete" } };
+            go.GetComponent<Animator>().stateEvents = new Dictionary<string, AnimationEvent[]> { { "Escape", new[] { AnimEvent("OnEscapeComplete", 0.5f) } } };
         });
 
         Meteor = UnityHost.Prefab("Hazards/Meteor", go =>

@@ -27,6 +27,12 @@ public static partial class Prefabs
         return go;
     }
 
+    /// <summary>An animation event of a clip: the method called at a time into it, with its argument.</summary>
+    static AnimationEvent AnimEvent(string function, float time, string argument = null)
+    {
+        return new AnimationEvent { functionName = function, time = time, stringParameter = argument };
+    }
+
     static GameObject Line(string path)
     {
         return UnityHost.Prefab(path, go => go.AddComponent<LineRenderer>());
@@ -98,6 +104,14 @@ public static partial class Prefabs
             Combat combat = AddCombat(go, 8f, 1f, 0.3f, 3, 10f, 12f, "Enemy");
             combat.muzzles = new[] { Child(head, "Muzzle") };
             combat.shootFX = Line("FX/TurretShot");
+            // Its shells fly, and hurt on arrival.
+            combat.instantDamage = false;
+            combat.projectile = UnityHost.Prefab("FX/TurretShell", shell =>
+            {
+                shell.AddComponent<Rigidbody>();
+                shell.AddComponent<Projectile>();
+            });
+            combat.projectileSpeed = 1000f;
             go.AddComponent<EngineerTurret>();
         });
 
@@ -280,6 +294,11 @@ public static partial class Prefabs
                 { "AimAttackReady", "aiming" }, { "AimHealReady", "aiming" }, { "AimRepairReady", "aiming" }, { "AimHarvestReady", "aiming" }
             };
             animator.stateTags = new Dictionary<string, string> { { "Attack", "busy" } };
+            // The walk steps with each foot.
+            animator.boolEvents = new Dictionary<string, AnimationEvent[]>
+            {
+                { "Moving", new[] { AnimEvent("FootStep", 0f, "left"), AnimEvent("PlaySound", 0f, "step"), AnimEvent("FootStep", 0.25f, "right"), AnimEvent("PlaySound", 0.25f, "step") } }
+            };
 
             AddCombat(go, 6f, 1f, 0.5f, 2, 8f, 10f, "Enemy").shootFX = Line("FX/Shot");
 

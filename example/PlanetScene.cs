@@ -74,13 +74,20 @@ public static partial class Scenes
 
         ActionBar(player);
 
-        // A debug tool, off unless switched on.
+        // A debug tool, off unless switched on, with a button for each of its colours.
+        Transform debug = new GameObject("Debug").transform;
         GameObject editorObject = new GameObject("MapEditor");
-        editorObject.transform.SetParent(new GameObject("Debug").transform, false);
+        editorObject.transform.SetParent(debug, false);
         editorObject.SetActive(false);
         HexMapEditor editor = editorObject.AddComponent<HexMapEditor>();
         editor.hexGrid = visGrid;
         editor.colors = new[] { Color.white, Color.red, Color.green, Color.blue };
+        string[] colorNames = { "White", "Red", "Green", "Blue" };
+        for (int i = 0; i < colorNames.Length; i++)
+        {
+            int index = i;
+            Ui.Button(debug, colorNames[i], () => editor.SelectColor(index));
+        }
     }
 
     /// <summary>

@@ -13,8 +13,11 @@ using UnityEngine.UI;
 ///   click NAME          press the button (or toggle) on the active object of that name
 ///   set NAME VALUE      set the slider or dropdown of that name
 ///   key NAME [VALUE]    a Rewired action, a key or an input button, for one frame
+///   hold NAME           a Rewired action, a key or an input button, held until released
+///   release NAME        lets it go
 ///   mouse X Y           move the mouse to that screen point
-/// It ends when the input ends.
+///   enable NAME         switch on an object that the scene holds switched off
+/// It ends when the input ends. Each sound and music event is printed as it starts.
 /// </summary>
 public static class Program
 {
@@ -68,13 +71,33 @@ public static class Program
                 Key(words[1], words.Length > 2 ? Number(words, 2) : (float?)null);
                 Frame();
                 break;
+            case "hold":
+            case "release":
+                Hold(words[1], words[0] == "hold");
+                break;
             case "mouse":
                 UnityHost.SetMouse(Number(words, 1), Number(words, 2));
+                break;
+            case "enable":
+                GameObject go = UnityEngine.Object.FindObjectsOfType<Transform>(true).Where(t => t.name == words[1]).Select(t => t.gameObject).FirstOrDefault();
+                if (!go) throw new ArgumentException("no object named " + words[1]);
+                go.SetActive(true);
                 break;
             default:
                 Console.WriteLine("! unknown command: " + words[0]);
                 break;
         }
+        ShowSounds();
+    }
+
+    static int soundsShown;
+
+    /// <summary>The sound and music events started since the last call: what would be heard.</summary>
+    static void ShowSounds()
+    {
+        var played = FMODUnity.RuntimeManager.Played;
+        if (played.Count < soundsShown) soundsShown = 0;
+        for (; soundsShown < played.Count; soundsShown++) Console.WriteLine("[sound {0}]", played[soundsShown]);
     }
 
     static string shownScene;
@@ -87,6 +110,7 @@ public static class Program
     static void Frame()
     {
         UnityHost.Step(FrameTime);
+        ShowSounds();
         if (UnityHost.ActiveScene != shownScene)
         {
             shownScene = UnityHost.ActiveScene;
@@ -132,6 +156,13 @@ public static class Program
             Frame();
         }
         else throw new ArgumentException(go.name + " can't be clicked");
+    }
+
+    static void Hold(string name, bool held)
+    {
+        PlayerController.Actions action;
+        if (Enum.TryParse(name, out action)) Game.Player.Hold((int)action, held);
+        else UnityHost.Hold(name, held);
     }
 
     static void Set(GameObject go, float value)

@@ -45,6 +45,7 @@ public static class OverworldGenerator
                 p.poison = (tier > 2) && (Random.value < 0.25f);
                 p.meteors = (tier > 2) && (Random.value < 0.25f);
                 p.pods = (Random.value < 0.3f) ? 1 : 0;
+                p.wormhole = (tier > 1) && !bossTier && (Random.value < 0.1f);
                 p.links = new List<int>();
 
                 if (bossTier)

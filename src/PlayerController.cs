@@ -296,10 +296,18 @@ public class PlayerController : MonoBehaviour
 
     /// <summary>
     /// Pays for the building and puts its placeholder down. The selected crew go to it, and the
-    /// first to arrive completes it; with nobody going, the placeholder refunds itself.
+    /// first to arrive completes it; with nobody going, the placeholder refunds itself. Where
+    /// nothing can be built, nothing is paid, and the next click tries again.
     /// </summary>
     private void Place(Vector3 ground)
     {
+        HexCell cell = MapController.Instance.GroundGrid.GetCellAtPoint(ground);
+        if (cell == null || cell.enviroBlock || cell.constructionBlocked)
+        {
+            Debug.LogFormat("Can't build {0} there: {1}", placing.build, cell == null ? "no ground" : cell.enviroBlock ? "blocked ground" : "too close to a building");
+            return;
+        }
+
         ActionData.Action action = placing;
         placing = null;
 

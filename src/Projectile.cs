@@ -28,6 +28,7 @@ public class Projectile : MonoBehaviour
         {
             if (!unit.CompareTag(source_unit.tag) && unit.health && unit.health.IsTargetable && unit.GetDistance(transform.position) <= HIT_RADIUS)
             {
+                Debug.LogFormat("{0} hit {1} for {2}", name, unit.name, damage);
                 unit.health.TakeDamage(damage);
                 if (unit.combat)
                 {

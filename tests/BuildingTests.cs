@@ -57,17 +57,25 @@ public class BuildingTests : CrewHost
     {
         Land();
         AgentController engineer = Crew(0);
-        PlaceTurret(engineer);
+        Vector3 spot = PlaceTurret(engineer);
         Input("wait 3");
         Turret turret = Object.FindObjectOfType<Turret>();
         Assert.NotNull(turret);
+
+        // Nothing more is built on its tile, and nothing is paid for it.
+        Game.Instance.gameData.resources["ore"] = 30;
+        Input("click BuildTurret");
+        ClickGround(spot);
+        Assert.Contains("Can't build Buildings/TurretPlaceholder there: too close to a building", log);
+        Assert.Null(Object.FindObjectOfType<Placeable>());
+        Assert.Equal(30, Game.Instance.gameData.resources["ore"]);
 
         PlayerController.Instance.Selected.Clear();
         PlayerController.Instance.Selected.Add(turret.GetComponent<Unit>());
         Assert.Equal("Cancel the construction and refund its cost.\nORE: 30, CRYSTAL: 2", new ActionCancelConstruction(Game.ActionData.Actions["cancel"]).GetDescription());
         Input("click Cancel", "wait 0.1");
         Assert.True(turret == null);
-        Assert.Equal(50, Game.Instance.gameData.resources["ore"]);
+        Assert.Equal(60, Game.Instance.gameData.resources["ore"]);
         Assert.Equal(5, Game.Instance.gameData.resources["crystal"]);
     }
 

@@ -177,19 +177,20 @@ public class EnemyTests : CrewHost
     }
 
     [Fact]
-    public void WormsSubmergeAndEmerge()
+    public void WormsTravelUndergroundAndComeUpToStrike()
     {
         Land();
-        GameObject go = Object.Instantiate(Resources.Load<GameObject>("Enemies/Worm"), InSight(Crew(0).transform.position, 10f), Quaternion.identity);
-        Worm worm = go.GetComponent<Worm>();
-        worm.OnWormSubmerge();
+        GameObject go = Object.Instantiate(Resources.Load<GameObject>("Enemies/Worm"), InSight(Crew(0).transform.position, 5f), Quaternion.identity);
+        GameObject model = go.transform.Find("Model").gameObject;
+        Input("wait 0.3");
         Assert.Equal(0.1f, go.GetComponent<CapsuleCollider>().radius);
         Assert.False(go.GetComponent<Rigidbody>().isKinematic);
-        Assert.False(go.transform.Find("Model").gameObject.activeSelf);
-        worm.OnWormEmerge();
+        Assert.False(model.activeSelf);
+
+        for (int i = 0; i < 100 && !model.activeSelf; i++) Input("wait 0.05");
+        Assert.Contains(PlayerController.Instance.Agents, a => a.Health.currentHealth < 20);
         Assert.Equal(0.6f, go.GetComponent<CapsuleCollider>().radius);
         Assert.True(go.GetComponent<Rigidbody>().isKinematic);
-        Assert.True(go.transform.Find("Model").gameObject.activeSelf);
     }
 }
 

@@ -212,12 +212,8 @@ public class HexMeshTests : Host
     {
         Game.Instance.currentPlanet.layout = SavedGame.Layout.Open;
         UnityHost.LoadScene("Planet");
-        Input("wait 0.1");
+        Input("wait 0.1", "enable MapEditor", "click Red", "mouse 640 360", "hold Mouse0", "wait 0.1", "release Mouse0");
         HexMapEditor editor = GameObject.Find("Debug").transform.Find("MapEditor").GetComponent<HexMapEditor>();
-        editor.gameObject.SetActive(true);
-        editor.SelectColor(1);
-
-        Input("mouse 640 360", "key Mouse0");
         RaycastHit hit;
         Assert.True(Physics.Raycast(PlayerController.Instance.Camera.ScreenPointToRay(new Vector3(640f, 360f, 0f)), out hit));
         Assert.Equal(Color.red, editor.hexGrid.GetCellAtPoint(hit.point).color);

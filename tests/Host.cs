@@ -39,7 +39,7 @@ public abstract class Host : IDisposable
         log.Add(text);
     }
 
-    /// <summary>Lines as the start reads them: wait, click, set, key, mouse.</summary>
+    /// <summary>Lines as the start reads them: wait, click, set, key, hold, release, mouse, enable.</summary>
     protected static void Input(params string[] lines)
     {
         foreach (string line in lines) Program.Command(line);

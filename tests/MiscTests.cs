@@ -31,13 +31,14 @@ public class MiscTests : CrewHost
         agent.SetDestination(InSight(agent.transform.position, 5f));
         Input("wait 0.3");
         Assert.True(move.IsPlaying());
+        // The walk steps on the planet's ground.
+        Assert.Equal(2, RuntimeManager.Played.Count(p => p == "event:/Movement/CrewWalk_" + Game.Instance.currentPlanetBiomeData.ground));
+        Assert.Contains(log, l => l.StartsWith("FootStep called by Agent(Clone)"));
         Input("wait 4");
         Assert.False(move.IsPlaying());
 
         agent.SwapMode(AgentController.Mode.Medic);
         Assert.Equal("event:/Crew/Crew_accept", RuntimeManager.Played.Last());
-        agent.GetComponent<FootStepper>().FootStep("left");
-        Assert.Contains(log, l => l.StartsWith("FootStep called by Agent(Clone)"));
     }
 
     [Fact]

@@ -49,7 +49,7 @@ public class PlanetTests : Host
         Transform[] dens = Object.FindObjectsOfType<Transform>().Where(t => t.name == "Den(Clone)").ToArray();
         Resource[] nodes = Object.FindObjectsOfType<Resource>();
         Assert.True(dens.Length == 2 || log.Contains("Ran out of spawn points!"));
-        Assert.InRange(nodes.Count(n => n.type == Resource.Type.ore), 1, 4);
+        Assert.InRange(nodes.Count(n => n.type == Resource.Type.ore), log.Contains("Ran out of spawn points!") ? 1 : 2, 4);
         Assert.Contains(nodes, n => n.type == Resource.Type.crystal);
         Assert.All(dens.Cast<Component>().Concat(nodes), n => Assert.True(NavGrid.HexDistance(shipCell, CellOf(n)) >= 10));
 
@@ -124,13 +124,8 @@ public class PlanetTests : Host
 
         // A drag moves the target by the ground distance dragged.
         before = camera.target;
-        Rewired.Player player = Game.Player;
-        player.Hold((int)PlayerController.Actions.DragPan, true);
-        Input("wait 0.05", "mouse 500 300", "wait 0.05");
-        player.Hold((int)PlayerController.Actions.DragPan, false);
-        Input("wait 0.05");
+        Input("hold DragPan", "wait 0.05", "mouse 500 300", "wait 0.05", "release DragPan", "wait 0.05");
         Assert.True(camera.target.x > before.x);
-        Assert.True(camera.DidMousePan || camera.target.x > before.x);
 
         // Following keeps the camera on the followed unit.
         Unit unit = PlayerController.Instance.Agents[0].Unit;

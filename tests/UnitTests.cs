@@ -28,6 +28,22 @@ public class UnitTests : CrewHost
     }
 
     [Fact]
+    public void ATurretsShellHurtsOnArrival()
+    {
+        Land();
+        Vector3 at = InSight(Crew(0).transform.position, 6f);
+        Object.Instantiate(Resources.Load<GameObject>("Buildings/Turret"), at, Quaternion.identity);
+        Unit creature = Dummy(InSight(at, 7f));
+        for (int i = 0; i < 20 && !Object.FindObjectOfType<Projectile>(); i++) Input("wait 0.05");
+        Assert.NotNull(Object.FindObjectOfType<Projectile>());
+        Assert.Equal(100, creature.health.currentHealth);
+
+        Input("wait 0.5");
+        Assert.Equal(97, creature.health.currentHealth);
+        Assert.Contains("TurretShell(Clone) hit Dummy for 3", log);
+    }
+
+    [Fact]
     public void CombatWaitsOutTheRetargetPauseAndNeedsAPeriod()
     {
         Land();

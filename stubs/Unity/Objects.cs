@@ -99,10 +99,15 @@ namespace UnityEngine
 
         public static T[] FindObjectsOfType<T>() where T : Object
         {
+            return FindObjectsOfType<T>(false);
+        }
+
+        public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object
+        {
             List<T> found = new List<T>();
             foreach (Component c in Engine.LiveComponents())
             {
-                if (c is T t && c.gameObject.activeInHierarchy) found.Add(t);
+                if (c is T t && (includeInactive || c.gameObject.activeInHierarchy)) found.Add(t);
             }
             return found.ToArray();
         }

@@ -138,24 +138,43 @@ namespace UnityEngine
         public bool IsTag(string t) { return tag == t; }
     }
 
+    /// <summary>An animation event: the method that a clip calls at a time into it, with its argument.</summary>
+    public class AnimationEvent
+    {
+        public string functionName;
+        public string stringParameter;
+        public float time;
+    }
+
     /// <summary>
     /// Keeps its parameters. The prefab says which state tag each bool leads to (boolTags) and
     /// which tag a played state has (stateTags), the part that an animator controller asset plays.
-    /// A trigger or Play puts it in that state for stateLength seconds, or until Rebind. At the
-    /// end of a played state, the method that stateEvents names for it is called on the
-    /// GameObject's scripts, as an animation event would be.
+    /// A trigger or Play puts it in that state for stateLength seconds, or until Rebind. The
+    /// animation events of a played state's clip (stateEvents) are called once as it plays; those
+    /// of the state a bool leads to (boolEvents) every stateLength seconds while the bool is set,
+    /// as a looping clip calls them. An event is called on the GameObject's scripts.
     /// </summary>
     public class Animator : Behaviour
     {
         public Dictionary<string, string> boolTags = new Dictionary<string, string>();
         public Dictionary<string, string> stateTags = new Dictionary<string, string>();
-        public Dictionary<string, string> stateEvents = new Dictionary<string, string>();
+        public Dictionary<string, AnimationEvent[]> stateEvents = new Dictionary<string, AnimationEvent[]>();
+        public Dictionary<string, AnimationEvent[]> boolEvents = new Dictionary<string, AnimationEvent[]>();
         public float stateLength = 0.5f;
         readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
         readonly Dictionary<string, float> floats = new Dictionary<string, float>();
+        readonly Dictionary<string, Clip> loops = new Dictionary<string, Clip>();
         string state = "";
         float playedAt;
-        bool eventDue;
+        Clip played;
+
+        /// <summary>A clip's events as it plays: from when, and up to which time into it they are called.</summary>
+        class Clip
+        {
+            public AnimationEvent[] events;
+            public float start = Time.time;
+            public float calledTo = -1f;
+        }
 
         /// <summary>A state that is already playing goes on rather than starting over.</summary>
         public void Play(string stateName)
@@ -163,22 +182,49 @@ namespace UnityEngine
             if (stateName == state && Time.time - playedAt < stateLength) return;
             state = stateName;
             playedAt = Time.time;
-            eventDue = stateEvents.ContainsKey(stateName);
+            AnimationEvent[] events;
+            played = stateEvents.TryGetValue(stateName, out events) ? new Clip { events = events } : null;
         }
 
         void Update()
         {
-            if (eventDue && Time.time - playedAt >= stateLength)
-            {
-                eventDue = false;
-                foreach (Component c in go.components.ToArray())
-                {
-                    if (c is MonoBehaviour) Engine.Send(c, stateEvents[state]);
-                }
-            }
+            if (played != null) Call(played, false);
+            foreach (Clip clip in loops.Values.ToArray()) Call(clip, true);
         }
 
-        public void SetBool(string name, bool value) { bools[name] = value; }
+        /// <summary>Calls the clip's events that fall between the last call and now.</summary>
+        void Call(Clip clip, bool loop)
+        {
+            float now = Time.time - clip.start;
+            foreach (AnimationEvent e in clip.events)
+            {
+                float t = e.time;
+                if (loop && clip.calledTo > t) t += Mathf.Floor((clip.calledTo - t) / stateLength) * stateLength;
+                for (; t <= now; t += stateLength)
+                {
+                    if (t > clip.calledTo)
+                    {
+                        foreach (Component c in go.components.ToArray())
+                        {
+                            if (c is MonoBehaviour) Engine.Send(c, e.functionName, e.stringParameter);
+                        }
+                    }
+                    if (!loop) break;
+                }
+            }
+            clip.calledTo = now;
+        }
+
+        public void SetBool(string name, bool value)
+        {
+            bool was;
+            bools.TryGetValue(name, out was);
+            bools[name] = value;
+            AnimationEvent[] events;
+            if (!value) loops.Remove(name);
+            else if (!was && boolEvents.TryGetValue(name, out events)) loops[name] = new Clip { events = events };
+        }
+
         public void SetFloat(string name, float value) { floats[name] = value; }
         public void SetTrigger(string name) { Play(name); }
 
@@ -186,8 +232,9 @@ namespace UnityEngine
         {
             bools.Clear();
             floats.Clear();
+            loops.Clear();
             state = "";
-            eventDue = false;
+            played = null;
         }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layer)
