@@ -61,6 +61,9 @@ public class CampaignTests : Host
         Assert.All(planets.Where(p => p.tier > 1), p => Assert.All(p.links, l => Assert.Equal(p.tier - 1, planets[l].tier)));
         Assert.Single(planets, p => p.boss);
         Assert.All(planets, p => Assert.Equal(p.tier > 1, p.locked));
+        var generated = Enumerable.Range(0, 5).SelectMany(i => OverworldGenerator.Generate()).ToList();
+        Assert.Contains(generated, p => p.wormhole);
+        Assert.All(generated.Where(p => p.wormhole), p => Assert.True(p.tier > 1 && !p.boss));
 
         game.gameData.lastPlanet = 2;
         game.gameData.upgrades.Add("medic_rate");
