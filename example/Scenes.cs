@@ -131,7 +131,7 @@ public static partial class Scenes
         Ui.Button(canvas, "Back", credits.OnBack);
     }
 
-    /// <summary>The planet map, with its planet button and the debug unlock.</summary>
+    /// <summary>The planet map: where its planet buttons go, what they are made from, and the debug unlock.</summary>
     static void Overworld()
     {
         EventSystem();

@@ -11,7 +11,7 @@ public class OverworldEvents : MonoBehaviour
     public Button planetButtonPrefab;
     public Transform planetList;
 
-    Dictionary<SavedGame.Planet, Button> planetButtons = new Dictionary<SavedGame.Planet, Button>();
+    HashSet<SavedGame.Planet> shownPlanets = new HashSet<SavedGame.Planet>();
 
     void Start()
     {
@@ -26,7 +26,7 @@ public class OverworldEvents : MonoBehaviour
     {
         foreach (SavedGame.Planet planet in Game.Instance.gameData.planets)
         {
-            if (planet.locked || planetButtons.ContainsKey(planet))
+            if (planet.locked || shownPlanets.Contains(planet))
             {
                 continue;
             }
@@ -38,7 +38,7 @@ public class OverworldEvents : MonoBehaviour
             button.transform.Find("Warning").GetComponent<Text>().text = planet.GetWarningString();
             SavedGame.Planet p = planet;
             button.onClick.AddListener(() => OnVisit(p));
-            planetButtons[planet] = button;
+            shownPlanets.Add(planet);
 
             Debug.LogFormat("Planet{0}: {1} tier {2} {3} {4}", planet.index, planet.name, planet.tier, planet.GetAnomaliesString().Replace("\n", " "), planet.GetWarningString());
         }
