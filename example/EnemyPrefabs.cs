@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -33,7 +34,8 @@ public static partial class Prefabs
         {
             // Its attack ends in the blast.
             go.GetComponent<Combat>().instantDamage = false;
-            go.GetComponent<Animator>().stateEvents = new Dictionary<string, AnimationEvent[]> { { "Attack", new[] { AnimEvent("Detonate", 0.5f) } } };
+            Animator animator = go.GetComponent<Animator>();
+            animator.stateEvents["Attack"] = animator.stateEvents["Attack"].Append(AnimEvent("Detonate", 0.5f)).ToArray();
             Bomb(go, 6, 3f);
         });
         Creature("Enemies/Worm", 20, "worm", go =>
@@ -45,7 +47,7 @@ public static partial class Prefabs
             // It travels underground, and comes up to strike.
             Animator animator = go.GetComponent<Animator>();
             animator.boolEvents = new Dictionary<string, AnimationEvent[]> { { "Moving", new[] { AnimEvent("OnWormSubmerge", 0f) } } };
-            animator.stateEvents = new Dictionary<string, AnimationEvent[]> { { "Attack", new[] { AnimEvent("OnWormEmerge", 0f) } } };
+            animator.stateEvents["Attack"] = animator.stateEvents["Attack"].Append(AnimEvent("OnWormEmerge", 0f)).ToArray();
         });
         Creature("Enemies/Boss", 200, "boss", go =>
         {
@@ -53,7 +55,7 @@ public static partial class Prefabs
             go.GetComponent<Combat>().AttackDmg = 6;
             FinalBoss boss = go.AddComponent<FinalBoss>();
             boss.markerPrefab = Blank("FX/BossMarker");
-            go.GetComponent<Animator>().stateEvents = new Dictionary<string, AnimationEvent[]> { { "Escape", new[] { AnimEvent("OnEscapeComplete", 0.5f) } } };
+            go.GetComponent<Animator>().stateEvents["Escape"] = new[] { AnimEvent("OnEscapeComplete", 0.5f) };
         });
 
         Meteor = UnityHost.Prefab("Hazards/Meteor", go =>
@@ -115,6 +117,8 @@ public static partial class Prefabs
 
             Animator animator = go.AddComponent<Animator>();
             animator.stateTags = new Dictionary<string, string> { { "Attack", "busy" } };
+            // Its attack swipes with hand 0.
+            animator.stateEvents = new Dictionary<string, AnimationEvent[]> { { "Attack", new[] { AnimEvent("OnMeleeSwipe", 0f) } } };
 
             AddCombat(go, 1.5f, 1.5f, 0.5f, 2, 8f, 12f, "Player");
 

@@ -80,6 +80,7 @@ public static partial class Prefabs
             unit.targetable = false;
             go.AddComponent<CapsuleCollider>().radius = 2.5f;
             go.AddComponent<FoWRevealer>().radius = 8;
+            ConstructionBlocker(go);
         });
 
         RegisterCrew();
@@ -191,7 +192,16 @@ public static partial class Prefabs
             unit.radius = 1f;
             unit.isEnemyCombatTarget = false;
             go.AddComponent<Placeable>().completePrefab = building;
+            ConstructionBlocker(go);
         });
+    }
+
+    /// <summary>Blocks building around it, while the crew can still walk up to it.</summary>
+    static void ConstructionBlocker(GameObject go)
+    {
+        Blocker blocker = go.AddComponent<Blocker>();
+        blocker.radius = 1;
+        blocker.blockNav = false;
     }
 
     /// <summary>A resource node: a unit that harvesters target.</summary>

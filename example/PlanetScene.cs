@@ -86,7 +86,7 @@ public static partial class Scenes
         for (int i = 0; i < colorNames.Length; i++)
         {
             int index = i;
-            Ui.Button(debug, colorNames[i], () => editor.SelectColor(index));
+            Ui.Button(editorObject.transform, colorNames[i], () => editor.SelectColor(index));
         }
     }
 

@@ -58,15 +58,20 @@ public class BuildingTests : CrewHost
         Land();
         AgentController engineer = Crew(0);
         Vector3 spot = PlaceTurret(engineer);
-        Input("wait 3");
-        Turret turret = Object.FindObjectOfType<Turret>();
-        Assert.NotNull(turret);
 
-        // Nothing more is built on its tile, and nothing is paid for it.
+        // Nothing more is built on its tile, while it is a placeholder or once it is a building,
+        // and nothing is paid for it.
+        string refused = "Can't build Buildings/TurretPlaceholder there: too close to a building";
         Game.Instance.gameData.resources["ore"] = 30;
         Input("click BuildTurret");
         ClickGround(spot);
-        Assert.Contains("Can't build Buildings/TurretPlaceholder there: too close to a building", log);
+        Assert.Contains(refused, log);
+        Input("wait 3");
+        Turret turret = Object.FindObjectOfType<Turret>();
+        Assert.NotNull(turret);
+        Input("click BuildTurret");
+        ClickGround(spot);
+        Assert.Equal(2, log.Count(l => l == refused));
         Assert.Null(Object.FindObjectOfType<Placeable>());
         Assert.Equal(30, Game.Instance.gameData.resources["ore"]);
 

@@ -189,6 +189,7 @@ public class EnemyTests : CrewHost
 
         for (int i = 0; i < 100 && !model.activeSelf; i++) Input("wait 0.05");
         Assert.Contains(PlayerController.Instance.Agents, a => a.Health.currentHealth < 20);
+        Assert.Contains("event:/Creatures/Worm/Worm_attack", FMODUnity.RuntimeManager.Played);
         Assert.Equal(0.6f, go.GetComponent<CapsuleCollider>().radius);
         Assert.True(go.GetComponent<Rigidbody>().isKinematic);
     }

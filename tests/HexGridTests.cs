@@ -212,7 +212,10 @@ public class HexMeshTests : Host
     {
         Game.Instance.currentPlanet.layout = SavedGame.Layout.Open;
         UnityHost.LoadScene("Planet");
-        Input("wait 0.1", "enable MapEditor", "click Red", "mouse 640 360", "hold Mouse0", "wait 0.1", "release Mouse0");
+        Input("wait 0.1");
+        // Its colours show only while it is on.
+        Assert.Null(GameObject.Find("Red"));
+        Input("enable MapEditor", "click Red", "mouse 640 360", "hold Mouse0", "wait 0.1", "release Mouse0");
         HexMapEditor editor = GameObject.Find("Debug").transform.Find("MapEditor").GetComponent<HexMapEditor>();
         RaycastHit hit;
         Assert.True(Physics.Raycast(PlayerController.Instance.Camera.ScreenPointToRay(new Vector3(640f, 360f, 0f)), out hit));

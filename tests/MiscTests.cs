@@ -143,6 +143,8 @@ public class MiscTests : CrewHost
         Land();
         HexGrid grid = MapController.Instance.GroundGrid;
         Vector3 at = InSight(Crew(0).transform.position, 6f);
+        // The ship's own blocker keeps building off its ground.
+        int shipBlocked = grid.Cells.Count(c => c.constructionBlocked);
         GameObject go = null;
         UnityHost.Build(() =>
         {
@@ -156,7 +158,8 @@ public class MiscTests : CrewHost
         Assert.True(centre.navBlocked);
 
         go.SetActive(false);
-        Assert.Equal(0, grid.Cells.Count(c => c.navBlocked || c.constructionBlocked));
+        Assert.Equal(0, grid.Cells.Count(c => c.navBlocked));
+        Assert.Equal(shipBlocked, grid.Cells.Count(c => c.constructionBlocked));
 
         // With footprint indices it blocks those cells of the spiral, turned with the object.
         UnityHost.Build(() =>

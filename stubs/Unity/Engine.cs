@@ -115,7 +115,10 @@ namespace UnityEngine
             if (m == null) return false;
             try
             {
-                m.Invoke(c, m.GetParameters().Length == 0 ? null : args);
+                ParameterInfo[] parameters = m.GetParameters();
+                // Of several arguments, as an animation event carries, a method gets the one of its type.
+                if (parameters.Length == 1 && args.Length > 1) args = new[] { args.FirstOrDefault(a => parameters[0].ParameterType.IsInstanceOfType(a)) };
+                m.Invoke(c, parameters.Length == 0 ? null : args);
             }
             catch (TargetInvocationException e)
             {

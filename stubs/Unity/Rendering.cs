@@ -143,6 +143,7 @@ namespace UnityEngine
     {
         public string functionName;
         public string stringParameter;
+        public int intParameter;
         public float time;
     }
 
@@ -152,7 +153,8 @@ namespace UnityEngine
     /// A trigger or Play puts it in that state for stateLength seconds, or until Rebind. The
     /// animation events of a played state's clip (stateEvents) are called once as it plays; those
     /// of the state a bool leads to (boolEvents) every stateLength seconds while the bool is set,
-    /// as a looping clip calls them. An event is called on the GameObject's scripts.
+    /// as a looping clip calls them. An event is called on the GameObject's scripts, with the
+    /// argument of the type that the method takes.
     /// </summary>
     public class Animator : Behaviour
     {
@@ -206,7 +208,7 @@ namespace UnityEngine
                     {
                         foreach (Component c in go.components.ToArray())
                         {
-                            if (c is MonoBehaviour) Engine.Send(c, e.functionName, e.stringParameter);
+                            if (c is MonoBehaviour) Engine.Send(c, e.functionName, e.stringParameter, e.intParameter);
                         }
                     }
                     if (!loop) break;
