@@ -32,8 +32,8 @@ public static class Controls
         Bind(player, keyboard, PlayerController.Actions.ZoomOut, KeyE);
         Bind(player, mouse, PlayerController.Actions.Select, MouseLeft);
         Bind(player, mouse, PlayerController.Actions.DragPan, MouseRight);
-        Bind(player, mouse, PlayerController.Actions.ZoomIn, WheelDown);
-        Bind(player, mouse, PlayerController.Actions.ZoomOut, WheelUp);
+        Bind(player, mouse, PlayerController.Actions.ZoomIn, WheelUp);
+        Bind(player, mouse, PlayerController.Actions.ZoomOut, WheelDown);
 
         Icons = ScriptableObject.CreateInstance<ControllerIconMapDefinition>();
         InputIconMapDefinition pad = IconMap(true, PadStickX, PadStickY, PadA, PadB, PadLB, PadRB);

@@ -167,7 +167,7 @@ public static partial class Scenes
         GameOverController over = canvas.gameObject.AddComponent<GameOverController>();
         over.missionInfoText = Ui.Text(canvas, "MissionInfo");
         over.scroll = Ui.Object(canvas, "Scroll").GetComponent<RectTransform>();
-        over.scrollRate = 0.5f;
+        over.scrollRate = 30f;
         over.fadeImage = Ui.Object(canvas, "Fade").AddComponent<Image>();
         over.fadeImage.color = new Color(0f, 0f, 0f, 0f);
         over.continueButtonDelay = 2f;

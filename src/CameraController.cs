@@ -205,9 +205,9 @@ public class CameraController : MonoBehaviour
 
                 // zoom
                 if (Game.Player.GetButtonDown((int)PlayerController.Actions.ZoomOut))
-                    zoomLevel++;
-                if (Game.Player.GetButtonDown((int)PlayerController.Actions.ZoomIn))
                     zoomLevel--;
+                if (Game.Player.GetButtonDown((int)PlayerController.Actions.ZoomIn))
+                    zoomLevel++;
 
                 // Example with ZoomFactor 0.8: level 3 gives 0.8^3 = 0.512 and level -3 gives
                 // about 1.95, so a higher level sits closer.

@@ -386,7 +386,7 @@ public class Combat : MonoBehaviour
             {
                 GameObject fx = GameObject.Instantiate(meleeFX, bone.position, Quaternion.LookRotation(transform.forward, transform.up), DynamicParent.FX);
                 // flip the fx horizontally if hit by right hand
-                if (leftRightIdx == 0)
+                if (leftRightIdx == 1)
                 {
                     fx.transform.localScale = new Vector3(-1f, 1f, 1f);
                 }

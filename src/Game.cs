@@ -225,7 +225,7 @@ public class Game
     }
 
     //////////////////////////////////////////////////////////////////////////
-    public void Reset()
+    public void Reset(bool deleteSave = true)
     {
         SavedGame   save = new SavedGame();
 
@@ -240,8 +240,8 @@ public class Game
         gameData.units.Add(AgentController.Mode.Defender);
         gameData.units.Add(AgentController.Mode.Defender);
 
-        // The new campaign exists only in memory until Save runs, and the old file is deleted
-        // below, so until then there is no save on disk.
+        // The new campaign exists only in memory until Save runs, so until then it has no save
+        // on disk; an old file is deleted below unless it is kept.
         hasSaveData = false;
 
         gameData.planets = OverworldGenerator.Generate();
@@ -252,9 +252,9 @@ public class Game
         {
             string  path = GetSaveFilePath();
 
-            // Reset always removes the save from disk. Failures are only logged, and the new
-            // in-memory game is kept.
-            if (TentacleFile.Exists(path))
+            // Reset removes the save from disk unless told to keep it. Failures are only logged,
+            // and the new in-memory game is kept.
+            if (deleteSave && TentacleFile.Exists(path))
             {
                 Debug.Log("Deleting save game: " + path);
 
@@ -352,6 +352,7 @@ public class Game
     public void Load()
     {
         hasSaveData = false;
+        bool    readFailed = false;
 
         try
         {
@@ -375,13 +376,14 @@ public class Game
         catch (System.Exception e)
         {
             Debug.Log("ERROR LOADING GAME: " + e.Message);
+            readFailed = true;
         }
 
         // A save that loads but has no planets is treated the same as no save. Reset then deletes
-        // the file on disk and starts a new campaign.
+        // the file on disk and starts a new campaign; a save that could not be read is kept.
         if (!hasSaveData || (gameData.planets == null))
         {
-            Reset();
+            Reset(!readFailed);
         }
     }
 

@@ -40,7 +40,7 @@ public class GameOverController : MonoBehaviour
         screenTime += Time.deltaTime;
         if (scroll && scrollRate > 0f)
         {
-            scroll.position += new Vector3(0, 0, scrollRate);
+            scroll.position += new Vector3(0, scrollRate * Time.deltaTime, 0);
         }
         // buttonDone makes the reveal happen once, so the selection is not reset every frame.
         if (!buttonDone && continueButton && (screenTime > continueButtonDelay))

@@ -250,8 +250,7 @@ public class Health : MonoBehaviour
 		}
 
 		bool has_worker = HasActiveWorker;
-		// Effects only change when the worker count changes, so the heal FX position is updated on
-		// those frames and not every frame.
+		// Effects only change when the worker count changes; the heal FX follows every frame.
 		if (activeWorkers.Count != lastWorkerCount)
 		{
 			// Play/stop harvest effects
@@ -281,13 +280,13 @@ public class Health : MonoBehaviour
 				}
 			}
 
-			// Move healfx to follow our position
-			if (healFX)
-			{
-				healFX.transform.position = transform.position;
-			}
-
 			lastWorkerCount = activeWorkers.Count;
+		}
+
+		// Move healfx to follow our position
+		if (healFX)
+		{
+			healFX.transform.position = transform.position;
 		}
 	}
 

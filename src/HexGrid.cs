@@ -240,10 +240,10 @@ public class HexGrid : MonoBehaviour
         pos_offset.y = 0.0f;
         pos_offset.z = (row) * (HexMetrics.outerRadius * 2f * 0.75f);
 
-        // The grid origin is shifted so the grid is centred. The offset is removed before
+        // The grid origin is shifted so the grid is centred. The offset is removed after
         // converting to local space, so the hex lookup works in the same unshifted frame
         // CreateCell used for position2.
-        position = transform.InverseTransformPoint(position - pos_offset);
+        position = transform.InverseTransformPoint(position) - pos_offset;
         HexCoordinates coordinates = HexCoordinates.FromPosition(position);
 
         // The same bounds as GetIndexFromCoordinate. Points outside the grid give false rather
@@ -570,7 +570,7 @@ public class HexGrid : MonoBehaviour
     {
         if (footprint == null)
         {
-            cell.hasDecor = true;
+            cell.hasDecor |= decor;
             return;
         }
 

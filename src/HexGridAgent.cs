@@ -53,8 +53,7 @@ public class HexGridAgent : MonoBehaviour
 		{
 			if (hasPath || directDrive)
 			{
-				// This is a point in world space times speed, not a direction.
-				return steeringTarget * speed;
+				return (steeringTarget - transform.position).normalized * speed;
 			}
 			return Vector3.zero;
 		}

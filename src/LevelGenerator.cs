@@ -198,9 +198,8 @@ public class LevelGenerator : MonoBehaviour {
 		for (int i = 1; i < segments; i++) {
 			corridorPoints[i] = Vector3.Lerp(startPoint, endPoint, (float)i/(float)segments);
 			float radius = (float)UnityEngine.Random.Range(4, 7) * 4f;
-			// Alternates between -45 radians and 3π/4 radians, so the two bend directions are not
-			// exact opposites.
-			corridorPoints[i] += Util.PointOnCircle(radius, (i%2==0 ? -45f : (Mathf.PI/4)*3)); //Bend along the way
+			// Alternates between -π/4 radians and 3π/4 radians, so the two bends are exact opposites.
+			corridorPoints[i] += Util.PointOnCircle(radius, (i%2==0 ? -Mathf.PI/4 : (Mathf.PI/4)*3)); //Bend along the way
 		}
 
 		HexGrid g = visGrid;

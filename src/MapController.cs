@@ -40,7 +40,8 @@ public class MapController : MonoBehaviour
 
     private void Awake()
     {
-        // The last one to wake wins; Instance is null before Awake and after destroy.
+        // The last one to wake wins; Instance is null before Awake and after the current one is
+        // destroyed.
         instance = this;
     }
 
@@ -50,6 +51,9 @@ public class MapController : MonoBehaviour
 
     private void OnDestroy()
     {
-        instance = null;
+        if (instance == this)
+        {
+            instance = null;
+        }
     }
 }

@@ -216,6 +216,7 @@ public class Pathfinder : MonoBehaviour {
 			} else {
 				// The start cell never gets a came_from entry, so the walk back stops there.
 				// Points are gathered goal-first and reversed below.
+				path.points.Add( PosFromIndex(cell) );
 				while ( search.came_from.TryGetValue( cell, out cell ) ) {
 					path.points.Add( PosFromIndex(cell) );
 				}
@@ -266,7 +267,7 @@ public class Pathfinder : MonoBehaviour {
 		Neighbours( neighbours, from, search.goal );
 		foreach ( int cell in neighbours ) {
 			HexCell to_cell = navGrid.GetCell(cell);
-			if ( to_cell.walldistance >= search.path_params.min_wall_distance || ( to_cell.walldistance < from_cell.walldistance ) ) {
+			if ( to_cell.walldistance >= search.path_params.min_wall_distance || ( to_cell.walldistance > from_cell.walldistance ) ) {
 				float new_cost = search.cost_so_far[from] + Cost(from, to_cell, search.path_params);
 				
 				float neighbour_cost;

@@ -100,7 +100,7 @@ public class SavedGame
             }
             if (this.meteors)
             {
-                s += "METEOR SHOWERS";
+                s += (s.Length > 0 ? ", " : "") + "METEOR SHOWERS";
             }
 
             return s;

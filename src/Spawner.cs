@@ -56,10 +56,10 @@ public class Spawner : MonoBehaviour
                 }
                 else
                 {
-                    // The queue is cleared only after every entry has spawned. The index is reset
-                    // on the next cooldown tick, so a new Spawn call in between starts from index
-                    // 0.
+                    // The queue is cleared only after every entry has spawned, and the index with
+                    // it, so a new Spawn call before the next cooldown tick starts from index 0.
                     spawn_queue.Clear();
+                    spawn_idx = 0;
                 }
             }
             else
@@ -76,6 +76,11 @@ public class Spawner : MonoBehaviour
         {
             foreach (EnemyController enemy in attack_queue)
             {
+                // An enemy destroyed while it idled is skipped.
+                if (!enemy)
+                {
+                    continue;
+                }
                 if (ChooseSpawnDestination(enemy.gameObject, out Vector3 dest))
                 {
                     enemy.SetWanderTarget(dest);

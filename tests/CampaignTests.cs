@@ -78,6 +78,13 @@ public class CampaignTests : Host
         Assert.Equal(planets.Select(p => p.name), loaded.gameData.planets.Select(p => p.name));
         Assert.True(loaded.HasUpgrade("medic_rate"));
         Assert.False(loaded.HasUpgrade("turret_damage"));
+
+        // A save that can't be read starts a new campaign in memory and stays on disk.
+        File.WriteAllText(SavePath, "planets: 3\n");
+        ResetGame();
+        Assert.False(Game.Instance.hasSaveData);
+        Assert.Contains(log, l => l.StartsWith("ERROR LOADING GAME"));
+        Assert.True(File.Exists(SavePath));
     }
 
     [Fact]
@@ -113,7 +120,7 @@ public class CampaignTests : Host
     {
         SavedGame.Planet p = new SavedGame.Planet { pods = 1, hostile = true, poison = true, meteors = true };
         Assert.Equal("- DISTRESS BEACON DETECTED\n- ELEVATED HOSTILITY\n- TOXIC ATMOSPHERE\n- METEOR SHOWERS\n", p.GetAnomaliesString());
-        Assert.Equal("TOXIC ATMOSPHEREMETEOR SHOWERS", p.GetWarningString());
+        Assert.Equal("TOXIC ATMOSPHERE, METEOR SHOWERS", p.GetWarningString());
 
         p.wormhole = true;
         Assert.Equal("- GRAVIMETRIC DISTORTIONS", p.GetAnomaliesString());

@@ -69,8 +69,15 @@ public class EnemyTests : CrewHost
         EnemyController[] wave = Enemies().Where(e => !e.leash).ToArray();
         Assert.Equal(3, wave.Length);
         Assert.All(wave, e => Assert.True(e.idle));
+
+        // One of them dies while it idles, and a new order comes before the next tick: the new
+        // order spawns whole, and the rest of the wave still leaves.
+        Object.Destroy(wave[0].gameObject);
+        den.Spawn("Enemies/Bug", 2);
         Input("wait 2.5");
-        Assert.All(wave, e => Assert.False(e.idle));
+        Assert.Equal(4, Enemies().Count(e => !e.leash));
+        Input("wait 3");
+        Assert.All(wave.Skip(1), e => Assert.False(e.idle));
     }
 
     [Fact]

@@ -38,6 +38,11 @@ public class HexGridTests : Host
         // The grid is centred: the middle cell sits at the origin.
         Assert.Same(grid.GetCell(Index(16, 16)), grid.GetCellAtPoint(Vector3.zero));
 
+        // A scaled and turned grid still finds the cell under its tile centre.
+        grid.transform.localScale = new Vector3(2f, 1f, 2f);
+        grid.transform.rotation = Quaternion.Euler(0f, 30f, 0f);
+        Assert.Same(grid.GetCell(Index(5, 3)), grid.GetCellAtPoint(grid.GetTileCenter(Index(5, 3))));
+
         int index;
         Assert.False(grid.GetIndexAtPoint(new Vector3(500f, 0f, 0f), out index));
         Assert.Null(grid.GetCellAtPoint(new Vector3(0f, 0f, -500f)));

@@ -102,7 +102,7 @@ public class MiscTests : CrewHost
         Assert.True(icons.GetIconsForAction((int)PlayerController.Actions.CameraX, player, found));
         Assert.Equal(new[] { 1, 4 }, found.Select(i => i.InputId));
         icons.GetIconsForAction((int)PlayerController.Actions.ZoomIn, player, found);
-        Assert.Equal(new[] { 17, 21 }, found.Select(i => i.InputId));
+        Assert.Equal(new[] { 17, 20 }, found.Select(i => i.InputId));
 
         // A gamepad with no map of its own goes through the template to the generic icons.
         player.controllers.lastActiveController = Controls.Gamepad("Pad", System.Guid.NewGuid());

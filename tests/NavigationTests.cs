@@ -45,8 +45,10 @@ public class NavigationTests : Host
         Pathfinder.Path path = Find(At(4, 10), At(14, 10));
         Assert.Equal(new[] { At(4, 10), At(14, 10) }, path.points);
 
-        // Unsimplified, the path keeps a point for every cell on the way.
-        Assert.Equal(11, Find(At(4, 10), At(14, 10), skipSimplify: true).points.Count);
+        // Unsimplified, the path keeps the start position and a point for every cell on the way.
+        Pathfinder.Path full = Find(At(4, 10), At(14, 10), skipSimplify: true);
+        Assert.Equal(12, full.points.Count);
+        Assert.Equal(At(13, 10), full.points[10]);
 
         // Start and goal in one cell still make a path of two points.
         Assert.Equal(2, Find(At(4, 10), At(4, 10) + new Vector3(0.2f, 0f, 0f)).points.Count);
@@ -86,6 +88,19 @@ public class NavigationTests : Host
     }
 
     [Fact]
+    public void APathLeavesACellCloseToWalls()
+    {
+        grid.GetCell(4 + 10 * Columns).walldistance = 0;
+        System.Collections.Generic.List<int> ring = new System.Collections.Generic.List<int>();
+        grid.Neighbours(ring, 4 + 10 * Columns);
+        foreach (int i in ring) grid.GetCell(i).walldistance = 1;
+
+        Pathfinder.Path path = new Pathfinder.Path();
+        pathfinder.FindPath(path, At(4, 10), At(14, 10), new Pathfinder.PathParams { min_wall_distance = 2 });
+        Assert.True(path.IsValid);
+    }
+
+    [Fact]
     public void APointOffTheGridHasNoPath()
     {
         Assert.False(Find(At(4, 10), new Vector3(900f, 0f, 0f), nearest: true).IsValid);
@@ -116,6 +131,8 @@ public class AgentTests : Host
         Assert.True(nav.hasPath);
         Input("wait 0.3");
         Assert.True(agent.Moving);
+        Assert.Equal(nav.speed, nav.velocity.magnitude, 3);
+        Assert.True(Vector3.Dot(nav.velocity, target - agent.transform.position) > 0f);
         Input("wait 5");
         Assert.False(nav.hasPath);
         Assert.False(agent.Moving);

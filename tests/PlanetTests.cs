@@ -114,7 +114,7 @@ public class PlanetTests : Host
 
         // Zooming in brings the camera closer to its target.
         float distance = (camera.transform.position - camera.target).magnitude;
-        Input("key ZoomOut", "wait 1");
+        Input("key ZoomIn", "wait 1");
         Assert.True((camera.transform.position - camera.target).magnitude < distance);
 
         // The mouse at the screen's left edge pans left.

@@ -20,6 +20,11 @@ namespace UnityEngine
         HideAndDontSave = 61
     }
 
+    public class MissingReferenceException : Exception
+    {
+        public MissingReferenceException(string message) : base(message) { }
+    }
+
     public class Object
     {
         static int nextId = 1;
@@ -288,7 +293,14 @@ namespace UnityEngine
         internal bool started;
         internal bool enabledState;
 
-        public GameObject gameObject { get { return go; } }
+        public GameObject gameObject
+        {
+            get
+            {
+                if (destroyed) throw new MissingReferenceException("The object of type '" + GetType().Name + "' has been destroyed but you are still trying to access it.");
+                return go;
+            }
+        }
         public Transform transform { get { return go.transform; } }
 
         public override string name
