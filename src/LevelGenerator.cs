@@ -44,15 +44,15 @@ public class LevelGenerator : MonoBehaviour {
 		for (int i = 0; i < entries; i++) { 
 			divs[i] = 1;
 		}
-		int models = total - entries;
+		int remaining = total - entries;
 
-		while (models > 0) {
-			// Chunks are 1 up to models/2 - 1, or exactly 1 once models drops below 6, so models
-			// reaches exactly zero and never goes negative.
-			int dist = UnityEngine.Random.Range(1, Mathf.Max(2, models / 2));
+		while (remaining > 0) {
+			// Chunks are 1 up to remaining/2 - 1, or exactly 1 once remaining drops below 6, so
+			// remaining reaches exactly zero and never goes negative.
+			int dist = UnityEngine.Random.Range(1, Mathf.Max(2, remaining / 2));
 			int idx = UnityEngine.Random.Range(0, entries);
 			divs[idx] += dist;
-			models -= dist;	
+			remaining -= dist;	
 		}
 		return divs;
 	}
@@ -69,23 +69,23 @@ public class LevelGenerator : MonoBehaviour {
 		HexGrid g = visGrid;
 		int index;
 		g.GetIndexAtPoint(startPoint, out index);
-		g.Paint(index, 5, 4);
-		g.Paint(index, 2, 2);
+		g.Paint(index, 5, insideColorIdx);
+		g.Paint(index, 2, splotchColourIdx);
 		navGrid.ClearEnviroBlock(index, 5, false);
 
 		float angle = Util.RandomAngle();
 
 		int spokes = 3;
-		float angleStep = 1f/((float)spokes);
+		float angleStep = 1f/spokes;
 
 		for (int i = 0; i < spokes; i++) {
 			Vector3 endPoint = Util.PointOnCircle(5f*8f, angle);
 			int endIndex;
 			g.GetIndexAtPoint(endPoint, out endIndex);
-			g.PaintLine(index, endIndex, 2, 4);
-			g.Paint(endIndex, 3, 4);
-			g.PaintLine(index, endIndex, 3);
-			g.Paint(endIndex, 1, 2);
+			g.PaintLine(index, endIndex, 2, insideColorIdx);
+			g.Paint(endIndex, 3, insideColorIdx);
+			g.PaintLine(index, endIndex, lineColorIdx);
+			g.Paint(endIndex, 1, splotchColourIdx);
 			navGrid.ClearLineEnviroBlock(index, endIndex, 2, false);
 			navGrid.ClearEnviroBlock(endIndex, 3, false);
 
@@ -102,10 +102,10 @@ public class LevelGenerator : MonoBehaviour {
 			Vector3 spokeOrigin = Util.PointOnCircle(7*8f, angle);
 			int originIndex;
 			g.GetIndexAtPoint(spokeOrigin, out originIndex);
-			g.PaintLine(index, originIndex, 2, 4);
-			g.Paint(originIndex, 3, 4);
-			g.PaintLine(index, originIndex, 3);
-			g.Paint(originIndex, 1, 2);
+			g.PaintLine(index, originIndex, 2, insideColorIdx);
+			g.Paint(originIndex, 3, insideColorIdx);
+			g.PaintLine(index, originIndex, lineColorIdx);
+			g.Paint(originIndex, 1, splotchColourIdx);
 			navGrid.ClearLineEnviroBlock(index, originIndex, 2, false);
 			navGrid.ClearEnviroBlock(originIndex, 3, false);
 			float spokeAngle = Util.RandomAngle();
@@ -113,10 +113,10 @@ public class LevelGenerator : MonoBehaviour {
 				Vector3 endPoint = spokeOrigin + Util.PointOnCircle(3*8f, spokeAngle);
 				int endIndex;
 				g.GetIndexAtPoint(endPoint, out endIndex);
-				g.PaintLine(originIndex, endIndex, 2, 4);
-				g.Paint(endIndex, 3, 4);
-				g.PaintLine(originIndex, endIndex, 3);
-				g.Paint(endIndex, 1, 2);
+				g.PaintLine(originIndex, endIndex, 2, insideColorIdx);
+				g.Paint(endIndex, 3, insideColorIdx);
+				g.PaintLine(originIndex, endIndex, lineColorIdx);
+				g.Paint(endIndex, 1, splotchColourIdx);
 				navGrid.ClearLineEnviroBlock(originIndex, endIndex, 2, false);
 				navGrid.ClearEnviroBlock(endIndex, 3, false);
 
@@ -135,10 +135,10 @@ public class LevelGenerator : MonoBehaviour {
 	/// </summary>
 	private void GenerateRing (ref List<Vector3> spawn_pts) {
 		int segments = 6;
-		float angleStep = 1f/((float)segments);
+		float angleStep = 1f/segments;
 		int radius = 18;
 		float angle = Util.RandomAngle();
-		Vector3 startPoint = Util.PointOnCircle(((float)radius)*4f, angle);
+		Vector3 startPoint = Util.PointOnCircle(radius*4f, angle);
 		int index;
 		HexGrid g = visGrid;
 		g.GetIndexAtPoint (startPoint, out index);
@@ -148,31 +148,31 @@ public class LevelGenerator : MonoBehaviour {
 		for (int i = 0; i < segments; i++) {
 			angle += angleStep * Mathf.PI * 2f;
 			// Random.Range with ints excludes the max, so the radius offset is only -1 or 0.
-			Vector3 endPoint = Util.PointOnCircle (((float)radius + UnityEngine.Random.Range(-1, 1))*4f, angle);
+			Vector3 endPoint = Util.PointOnCircle ((radius + UnityEngine.Random.Range(-1, 1))*4f, angle);
 			// The last joint reuses the start point so the ring closes exactly.
 			if (i == segments-1) { //Last segment wraps around
 				endPoint = startPoint;
 			}
 
 			g.GetIndexAtPoint (endPoint, out index);
-			g.PaintLine (lastIndex, index, 2, 4);
-			g.Paint(index, 3, 4);
-			g.PaintLine(lastIndex, index, 3);
-			g.Paint(index, 1, 2);
+			g.PaintLine (lastIndex, index, 2, insideColorIdx);
+			g.Paint(index, 3, insideColorIdx);
+			g.PaintLine(lastIndex, index, lineColorIdx);
+			g.Paint(index, 1, splotchColourIdx);
 			navGrid.ClearLineEnviroBlock(lastIndex, index, 2, false);
 			navGrid.ClearEnviroBlock(index, 3, false);
 
 			float sideAngle = Util.RandomAngle();
 			int sideSegments = 3;
-			float sideAngleStep = 1f/((float)sideSegments);
+			float sideAngleStep = 1f/sideSegments;
 			for (int j = 0; j < sideSegments; j++) {
 				Vector3 sidePoint = endPoint + Util.PointOnCircle(3 * 8f, sideAngle);
 				int sideIndex;
 				g.GetIndexAtPoint(sidePoint, out sideIndex);
-				g.PaintLine(index, sideIndex, 2, 4);
-				g.Paint(sideIndex, 3, 4);
-				g.PaintLine(index, sideIndex, 3);
-				g.Paint(sideIndex, 1, 2);
+				g.PaintLine(index, sideIndex, 2, insideColorIdx);
+				g.Paint(sideIndex, 3, insideColorIdx);
+				g.PaintLine(index, sideIndex, lineColorIdx);
+				g.Paint(sideIndex, 1, splotchColourIdx);
 				navGrid.ClearLineEnviroBlock(index, sideIndex, 2, false);
 				navGrid.ClearEnviroBlock(sideIndex, 3, false);
 				
@@ -196,8 +196,8 @@ public class LevelGenerator : MonoBehaviour {
 		corridorPoints[0] = startPoint;
 		corridorPoints[segments] = endPoint;
 		for (int i = 1; i < segments; i++) {
-			corridorPoints[i] = Vector3.Lerp(startPoint, endPoint, (float)i/(float)segments);
-			float radius = (float)UnityEngine.Random.Range(4, 7) * 4f;
+			corridorPoints[i] = Vector3.Lerp(startPoint, endPoint, (float)i/segments);
+			float radius = UnityEngine.Random.Range(4, 7) * 4f;
 			// Alternates between -π/4 radians and 3π/4 radians, so the two bends are exact opposites.
 			corridorPoints[i] += Util.PointOnCircle(radius, (i%2==0 ? -Mathf.PI/4 : (Mathf.PI/4)*3)); //Bend along the way
 		}
@@ -205,41 +205,41 @@ public class LevelGenerator : MonoBehaviour {
 		HexGrid g = visGrid;
 		int index;
 		g.GetIndexAtPoint(startPoint, out index);
-		g.Paint(index, 3, 4);
-		g.Paint(index, 1, 2);
+		g.Paint(index, 3, insideColorIdx);
+		g.Paint(index, 1, splotchColourIdx);
 		navGrid.ClearEnviroBlock(index, 3, false);
 
 		if (UnityEngine.Random.value < 0.9) spawn_pts.Add(corridorPoints[0]);
 
-		// Inside this loop index holds the previous point and lastIndex the new one; the branch
+		// Inside this loop index holds the previous point and thisIndex the new one; the branch
 		// loop below reuses index for each branch end.
 		for (int i = 0; i < segments; i++) {
 			Vector3 lastPoint = corridorPoints[i];
 			g.GetIndexAtPoint(lastPoint, out index);
 			Vector3 thisPoint = corridorPoints[i+1];
-			int lastIndex;
-			g.GetIndexAtPoint(thisPoint, out lastIndex);
-			g.PaintLine(index, lastIndex, 2, 4);
+			int thisIndex;
+			g.GetIndexAtPoint(thisPoint, out thisIndex);
+			g.PaintLine(index, thisIndex, 2, insideColorIdx);
 
-			g.Paint(lastIndex, 3, 4);
-			g.PaintLine(index, lastIndex, 3);
-			g.Paint(lastIndex, 1, 2);
-			navGrid.ClearLineEnviroBlock(index, lastIndex, 2, false);
-			navGrid.ClearEnviroBlock(lastIndex, 3, false);
+			g.Paint(thisIndex, 3, insideColorIdx);
+			g.PaintLine(index, thisIndex, lineColorIdx);
+			g.Paint(thisIndex, 1, splotchColourIdx);
+			navGrid.ClearLineEnviroBlock(index, thisIndex, 2, false);
+			navGrid.ClearEnviroBlock(thisIndex, 3, false);
 
 			// The final point is the corridor end, so it gets no side branches.
 			if (i < segments-1) { //Don't add branches at the end
 				float sideAngle = Util.RandomAngle();
 				int sideSegments = 3;
-				float sideAngleStep = 1f/((float)sideSegments);
+				float sideAngleStep = 1f/sideSegments;
 				for (int j = 0; j < sideSegments; j++) {
 					Vector3 sidePoint = thisPoint + Util.PointOnCircle(3 * 8f, sideAngle);
 					g.GetIndexAtPoint(sidePoint, out index);
-					g.PaintLine(lastIndex, index, 2, 4);
-					g.Paint(index, 3, 4);
-					g.PaintLine(lastIndex, index, 3);
-					g.Paint(index, 1, 2);
-					navGrid.ClearLineEnviroBlock(lastIndex, index, 2, false);
+					g.PaintLine(thisIndex, index, 2, insideColorIdx);
+					g.Paint(index, 3, insideColorIdx);
+					g.PaintLine(thisIndex, index, lineColorIdx);
+					g.Paint(index, 1, splotchColourIdx);
+					navGrid.ClearLineEnviroBlock(thisIndex, index, 2, false);
 					navGrid.ClearEnviroBlock(index, 3, false);
 					
 					sideAngle += (sideAngleStep + UnityEngine.Random.Range(-sideAngleStep*0.3f, sideAngleStep*0.1f)) * Mathf.PI * 2f;
@@ -263,10 +263,10 @@ public class LevelGenerator : MonoBehaviour {
 
 		Vector3[] corePoints = new Vector3[GridSizeX * GridSizeZ];
 		for (int z = 0; z < GridSizeZ; z++) {
-			float lerpZ = Mathf.Lerp(-ZRange, ZRange, (float)z/((float)GridSizeZ-1f) );
+			float lerpZ = Mathf.Lerp(-ZRange, ZRange, z/(GridSizeZ-1f) );
 			float wiggleX = UnityEngine.Random.Range( -XWiggle, XWiggle );
 			for (int x = 0; x < GridSizeX; x++) {
-				float lerpX = Mathf.Lerp(-XRange, XRange, (float)x/((float)GridSizeX-1f) );
+				float lerpX = Mathf.Lerp(-XRange, XRange, x/(GridSizeX-1f) );
 				float wiggleZ = UnityEngine.Random.Range( -ZWiggle, ZWiggle );
 				// Row-major index; z * GridSizeZ is only correct while GridSizeX equals GridSizeZ.
 				int index = z * GridSizeZ + x;
@@ -278,11 +278,10 @@ public class LevelGenerator : MonoBehaviour {
 		foreach (Vector3 point in corePoints) {
 			int index;
 			visGrid.GetIndexAtPoint(point, out index);
-			// Tile type is 4 or 5 since the int max is excluded, and the same value is used as the
-			// cleared radius.
-			int tileType = UnityEngine.Random.Range(4, 6);
-			visGrid.Paint(index, tileType, 4);
-			navGrid.ClearEnviroBlock(index, tileType, false);
+			// The radius is 4 or 5 since the int max is excluded, and the same radius is cleared.
+			int radius = UnityEngine.Random.Range(4, 6);
+			visGrid.Paint(index, radius, insideColorIdx);
+			navGrid.ClearEnviroBlock(index, radius, false);
 			if (UnityEngine.Random.value < 0.9) spawn_pts.Add(point);
 		}
 
@@ -321,9 +320,9 @@ public class LevelGenerator : MonoBehaviour {
 				if (z < GridSizeZ - 1 && !doX) {
 					int destIndex;
 					visGrid.GetIndexAtPoint( corePoints[nextZIndex], out destIndex );
-					int tileType = UnityEngine.Random.Range(2, 4);
-					visGrid.PaintLine(index, destIndex, tileType, 4);
-					visGrid.PaintLine(index, destIndex, 3);
+					int radius = UnityEngine.Random.Range(2, 4);
+					visGrid.PaintLine(index, destIndex, radius, insideColorIdx);
+					visGrid.PaintLine(index, destIndex, lineColorIdx);
 					navGrid.ClearLineEnviroBlock(index, destIndex, 2, false);
 				}
 
@@ -331,9 +330,9 @@ public class LevelGenerator : MonoBehaviour {
 				if (x < GridSizeX - 1 && !doZ) {
 					int destIndex;
 					visGrid.GetIndexAtPoint( corePoints[nextXIndex], out destIndex );
-					int tileType = UnityEngine.Random.Range(2, 4);
-					visGrid.PaintLine(index, destIndex, tileType, 4);
-					visGrid.PaintLine(index, destIndex, 3);
+					int radius = UnityEngine.Random.Range(2, 4);
+					visGrid.PaintLine(index, destIndex, radius, insideColorIdx);
+					visGrid.PaintLine(index, destIndex, lineColorIdx);
 					navGrid.ClearLineEnviroBlock(index, destIndex, 2, false);
 				}
 			}
@@ -343,8 +342,8 @@ public class LevelGenerator : MonoBehaviour {
 		foreach (Vector3 point in corePoints) {
 			int index;
 			visGrid.GetIndexAtPoint(point, out index);
-			int tileType = UnityEngine.Random.Range(1, 3);
-			visGrid.Paint(index, tileType, 2);
+			int radius = UnityEngine.Random.Range(1, 3);
+			visGrid.Paint(index, radius, splotchColourIdx);
 		}
 	}
 
@@ -419,7 +418,7 @@ public class LevelGenerator : MonoBehaviour {
 		}
 		// Ore total is level*75, split as 75% in ore nodes and 25% as loose pickup count. Example:
 		// level 2 gives range 150, base 112, pickups 37.
-		int range = ((int)planet.level * 75);
+		int range = planet.level * 75;
 		int baseYield = range * 3/4;
 		int yieldRandomRange = range/4;
 		int[] oreYields = DivvyUp(ores, baseYield);
@@ -428,7 +427,7 @@ public class LevelGenerator : MonoBehaviour {
 			nodes.Add(NodeType.Crystal);
 		}
 		// Same split for crystals at level*15. Example: level 2 gives 30, base 22, pickups 7.
-		int crystalRange = ((int)planet.level * 15);
+		int crystalRange = planet.level * 15;
 		int crystalYield = crystalRange * 3/4;
 		int crystalYieldRandomRange = crystalRange/4;
 		int[] crystalYields = DivvyUp(crystals, crystalYield);
@@ -557,7 +556,7 @@ public class LevelGenerator : MonoBehaviour {
 				min_point = Vector3.Min(min_point, cellCenter);
 				max_point = Vector3.Max(max_point, cellCenter);
 				
-				visGrid.Paint(visCe, 4);
+				visGrid.Paint(visCe, insideColorIdx);
 				
 				int rotation;
 				
