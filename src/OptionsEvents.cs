@@ -97,8 +97,8 @@ public class OptionsEvents : MonoBehaviour
         this.edgePanSpeed.value = Game.Instance.edgePanSpeed;
 
         // UI Scale
-        this.uiScaleSlider.minValue = 0.5f;
-        this.uiScaleSlider.maxValue = 1.25f;
+        this.uiScaleSlider.minValue = Game.MIN_UISCALE;
+        this.uiScaleSlider.maxValue = Game.MAX_UISCALE;
         this.uiScaleSlider.value = Game.Instance.uiScale;
 
         this.pageToggles[0].isOn = true;
