@@ -187,7 +187,7 @@ public class AgentController : MonoBehaviour {
 
 	public bool ModeSwapping {
 		get {
-			return !(mode == nextMode);
+			return mode != nextMode;
 		}
 	}
 
@@ -475,20 +475,20 @@ public class AgentController : MonoBehaviour {
 	}
 
 	private bool IsFollowTargetOutOfRange() {
-		bool evac = false;
+		bool outOfRange = false;
 		if (CurrentMode == Mode.Defender && !combat.UnitInRange(targeter.FollowTarget)) {
-			evac = true;
+			outOfRange = true;
 		}
 		else if (CurrentMode == Mode.Medic && !medic.UnitInRange(targeter.FollowTarget)) {
-			evac = true;
+			outOfRange = true;
 		}
 		else if (CurrentMode == Mode.Engineer && !repair.UnitInRange(targeter.FollowTarget)) {
-			evac = true;
+			outOfRange = true;
 		}
 		else if (CurrentMode == Mode.Harvester && !harvester.UnitInRange(targeter.FollowTarget)) {
-			evac = true;
+			outOfRange = true;
 		}
-		return evac;
+		return outOfRange;
 	}
 
 	/// <summary>

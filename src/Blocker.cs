@@ -39,10 +39,10 @@ public class Blocker : MonoBehaviour {
 	}
 
 	private void StampFootprint(bool blocked) {
-		HexCell c = MapController.Instance.GroundGrid.GetCellAtPoint(transform.position);
+		HexCell cell = MapController.Instance.GroundGrid.GetCellAtPoint(transform.position);
 		// element i of indices already corresponds to 2-bit value i of exit mask.
-		int i = (int)Mathf.Floor((transform.rotation.eulerAngles.y + 30f) / 60f);
+		int rotation = (int)Mathf.Floor((transform.rotation.eulerAngles.y + 30f) / 60f);
 		List<int> exits = new List<int>(indices);
-		MapController.Instance.GroundGrid.MarkEnviroFootprint(c, exits, i, blocked);
+		MapController.Instance.GroundGrid.MarkEnviroFootprint(cell, exits, rotation, blocked);
 	}
 }

@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 using Rewired;
 
@@ -212,8 +211,7 @@ public class CameraController : MonoBehaviour
                 // Example with ZoomFactor 0.8: level 3 gives 0.8^3 = 0.512 and level -3 gives
                 // about 1.95, so a higher level sits closer.
                 zoomLevel = Mathf.Clamp(zoomLevel, MinZoomFactor, MaxZoomFactor);
-                float tmp = (float)Math.Pow(ZoomFactor, zoomLevel);
-                zoomScale = Mathf.Lerp(zoomScale, tmp, 5f * Time.unscaledDeltaTime);
+                zoomScale = Mathf.Lerp(zoomScale, Mathf.Pow(ZoomFactor, zoomLevel), 5f * Time.unscaledDeltaTime);
 
                 // Pan steps scale with zoom, so a zoomed-in view moves less in world units.
                 target += panRight * r * zoomScale;

@@ -61,10 +61,10 @@ public class EnemyController : MonoBehaviour
             {
                 // With a target this is distance to the target; without one, distance to the
                 // destination.
-                float approachDist = targeter.Target != null ?
+                float distance = targeter.Target != null ?
                     targeter.DistanceToTarget :
                     unit.GetDistance(agent.destination);
-                if (approachDist <= ApproachDist)
+                if (distance <= ApproachDist)
                 {
                     if (!agent.hasPath || Mathf.Approximately(agent.velocity.sqrMagnitude, 0f))
                     {

@@ -106,7 +106,7 @@ public class FinalBoss : MonoBehaviour
 
 	void Escape()
 	{
-		Debug.Log($"FinalBoss.Escape");
+		Debug.Log("FinalBoss.Escape");
 		animator.Play("Escape");
 		ClearMarkers();
 	}
@@ -117,7 +117,7 @@ public class FinalBoss : MonoBehaviour
 	/// </summary>
 	public void OnEscapeComplete()
 	{
-		Debug.Log($"FinalBoss.OnEscapeComplete");
+		Debug.Log("FinalBoss.OnEscapeComplete");
 		Destroy(gameObject);
 	}
 

@@ -30,7 +30,7 @@ public class FoWRevealer : MonoBehaviour
 				{
 					// Threat grows by one per cell newly revealed, e.g. 7 cells revealed add 7
 					// threat.
-					SpawnController.Instance.AddThreat(1f * revealed);
+					SpawnController.Instance.AddThreat(revealed);
 				}
 			}
 		}

@@ -597,7 +597,7 @@ public class   ActionEvacuate : IActionBarAction
         // returns false.
         if (PlayerController.Instance.ship.IsLockedDown)
         { 
-            return string.Format("ERROR... ERROR...\n\nSomething is interfering with ship systems...");
+            return "ERROR... ERROR...\n\nSomething is interfering with ship systems...";
         }
 
         return action.desc;
@@ -719,7 +719,7 @@ public class   ActionScuttleConstruction : IActionBarAction
 
     public override void    Do()
     {
-        bool    isFirst = false;
+        bool    hasFirst = false;
         bool    toggle = false;
 
         foreach (Unit unit in PlayerController.Instance.Selected)
@@ -728,14 +728,14 @@ public class   ActionScuttleConstruction : IActionBarAction
 
             if (health && health.CanBeDeconstructed)
             {
-                if (!isFirst)
+                if (!hasFirst)
                 {
                     // The first unit that can be deconstructed decides the new state, and every
                     // other eligible unit is set to match. With one marked and one unmarked unit,
                     // selecting the marked one first unmarks both.
                     toggle = !health.MarkForScuttle;
 
-                    isFirst = true;
+                    hasFirst = true;
                 }
 
                 health.MarkForScuttle = toggle;

@@ -183,7 +183,7 @@ public class Health : MonoBehaviour
 		get
 		{
 			// startingHealth must be non-zero or this divides by zero; e.g. 3 of 10 gives 0.3.
-			return (float)currentHealth / (float)startingHealth;
+			return (float)currentHealth / startingHealth;
 		}
 	}
 
@@ -454,7 +454,7 @@ public class Health : MonoBehaviour
 			}
 			else
 			{
-				unitGauge.Value = (float)currentHealth / (float)startingHealth;
+				unitGauge.Value = (float)currentHealth / startingHealth;
 			}
 		}
 	}
@@ -471,7 +471,7 @@ public class Health : MonoBehaviour
 			}
 			else
 			{
-				workGauge.Value = (float)currentHealth / (float)startingHealth;
+				workGauge.Value = (float)currentHealth / startingHealth;
 			}
 		}
 	}

@@ -126,7 +126,6 @@ public class HexGrid : MonoBehaviour
         // A cell starts with revealed equal to inverseReveal, which everywhere in this class means
         // hidden. Reveal state is always tested against inverseReveal, not against true.
         cell.revealed = inverseReveal;
-        _ = labelsEnabled;
 
         AddCellToChunk(x, z, cell);
 
@@ -153,8 +152,7 @@ public class HexGrid : MonoBehaviour
     {
         int chunkX = x / chunkSizeX;
         int chunkZ = z / chunkSizeZ;
-        HexGridChunk chunk = chunks[chunkX + chunkZ * chunkCountX];
-        return chunk;
+        return chunks[chunkX + chunkZ * chunkCountX];
     }
 
     /// <summary>
@@ -462,8 +460,7 @@ public class HexGrid : MonoBehaviour
 
         if (idx > 0)
         {
-            int chosenout = UnityEngine.Random.Range(0, idx);
-            rotation = results[chosenout];
+            rotation = results[UnityEngine.Random.Range(0, idx)];
             return true;
         }
 
@@ -744,10 +741,9 @@ public class HexGrid : MonoBehaviour
 
                         int x, z;
                         HexCoordinates.ToSquareGrid(neigbhor.coordinates, out x, out z);
-                        HexGridChunk _chunk = GetChunkAtCoordinate(x, z);
                         // Only the chunk that owns a changed cell is marked dirty, and Update
                         // retriangulates it on the next frame.
-                        _chunk.Dirty = true;
+                        GetChunkAtCoordinate(x, z).Dirty = true;
 
                         ++count;
                     }
@@ -879,7 +875,7 @@ public class HexGrid : MonoBehaviour
     public bool IsRevealed(int index)
     {
         HexCell cell = cells[index];
-        return !(cell.revealed == inverseReveal);
+        return cell.revealed != inverseReveal;
     }
 
     public void ClearEnviroBlock(int index, int radius, bool value)
@@ -1147,9 +1143,9 @@ public class HexGrid : MonoBehaviour
     public int HexDistance(HexCell cell_start, HexCell cell_end)
     {
 
-        Hex hex_chars = HexFromCell(cell_start);
+        Hex hex_start = HexFromCell(cell_start);
         Hex hex_end = HexFromCell(cell_end);
-        return Hex.Distance(hex_chars, hex_end);
+        return Hex.Distance(hex_start, hex_end);
     }
 
     /// <summary>

@@ -281,7 +281,7 @@ public class Pathfinder : MonoBehaviour {
 					}
 					// f = g + h. For example, cost 4 so far plus 3 hex steps to the goal gives
 					// priority 7.
-					float priority = new_cost + h + 0;
+					float priority = new_cost + h;
 					search.frontier.Enqueue(cell, priority);
 					// No decrease-key: a cheaper route adds a second frontier entry for the cell,
 					// and the older one is popped later.

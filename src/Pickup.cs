@@ -49,8 +49,7 @@ public class Pickup : MonoBehaviour {
 			if ( anim_time < ANIM_TIME ) {
 
 				// Simple tween to player
-				Vector3 pos = Vector3.Lerp( start_pos, target_pos, anim_time / ANIM_TIME);
-				transform.position = pos;
+				transform.position = Vector3.Lerp( start_pos, target_pos, anim_time / ANIM_TIME);
 
 				// Stop harvest particles
 				ParticleSystem ps = GetComponentInChildren<ParticleSystem>();

@@ -61,8 +61,7 @@ public class SavedGame
             string s = "";
             if (this.wormhole)
             {
-                s = "- GRAVIMETRIC DISTORTIONS";
-                return s;
+                return "- GRAVIMETRIC DISTORTIONS";
             }
 
             if (this.pods > 0)
