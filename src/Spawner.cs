@@ -134,7 +134,8 @@ public class Spawner : MonoBehaviour
     {
         string prefab = spawn_queue[index];
 
-        // Two inner radii (≈ 2.598 units), one cell's width, ahead of the spawner along its forward axis.
+        // Two inner radii (≈ 2.598 units), one cell's width, ahead of the spawner along its forward
+        // axis.
         Vector3 spawn_center_dest = transform.position + transform.forward * HexMetrics.innerRadius * 2; // take length of attack diagonal axis and add a modest move (matching length of that axis)
         // The tile centres are fetched on the first spawn and then reused for the spawner's
         // lifetime, even if the grid changes later.
